@@ -1,0 +1,931 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Drawing;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using csExWB;
+using IfacesEnumsStructsClasses;
+using LpBrowser.FireFox;
+using LpBrowser.IE.Xpath;
+using LpSdk;
+using LpSdk.Enum;
+using LpSdk.Struct;
+
+namespace LpBrowser.IE
+{
+    public delegate void GetIeHtmlElementDelegate(DataTable dt,IHTMLElement ele);
+    public delegate void SelectIeHtmlEmentDelegate(IHTMLElement ieHtmlElement); 
+    public class IeHelper
+    {
+
+
+        private readonly string _lvbot = string.Empty;
+        public event GetIeHtmlElementDelegate OnGetIeHtmlElementEvent;
+        public event WbDomMouseUpDelegate OnWbDomMouseUpEvent;
+        public event ElementHighlightDelegate OnElementHighlightEvent;
+        public event SelectIeHtmlEmentDelegate OnSelectIeHtmlEmentEvent; 
+        private IHTMLElement _ieHTMLElement;
+        private IHTMLElement ieHtmlElementTop;
+        private IHTMLElement ieHtmlElementBottom;
+        private IHTMLElement ieHtmlElementRight;
+        private IHTMLElement ieHtmlElementLeft;
+
+        private string _mDivTopString = string.Empty;
+        private string _mDivBottomString = string.Empty;
+        private string _mDivRightString = string.Empty;
+        private string _mDivLeftString = string.Empty;
+        private int _mScrollLeft;
+        private int _mScrollTop;
+
+
+        private bool _isNavigating = true;
+
+        public cEXWB IeWebBrowser
+        {
+            get { return ieWebBrowser; }
+            set { ieWebBrowser = value; }
+        }
+        private cEXWB ieWebBrowser = new cEXWB();
+
+        #region 构造函数
+
+        public IeHelper(cEXWB ieWebBrowser)
+        {
+            this.ieWebBrowser = ieWebBrowser;
+            // A GUID in the id keeps the outline divs from clashing with ids already on the page,
+            // and lets the code find them again after every navigation.
+            var gu = Guid.NewGuid();
+            _lvbot = "lvbot" + gu;
+            // The four divs are 1px lines, one per side of the box. Only the border is visible,
+            // and the high z-index keeps them above page content. They start hidden.
+            _mDivTopString = "<div id=\"" + _lvbot + "Top\" style=\"display:none;position:absolute;border-bottom: 1px solid #0000FF;z-index:100000;\"></div>";
+            _mDivBottomString = "<div id=\"" + _lvbot + "Bottom\" style=\"display:none;position:absolute;border-top: 1px solid #0000FF;z-index:100000;\"></div>";
+            _mDivRightString = "<div id=\"" + _lvbot + "Right\" style=\"display:none;position:absolute;border-left: 1px solid #0000FF;z-index:100000;\"></div>";
+            _mDivLeftString = "<div id=\"" + _lvbot + "Left\" style=\"display:none;position:absolute;border-right: 1px solid #0000FF;z-index:100000;\"></div>";
+        }
+
+        #endregion
+
+
+        public void InitEvent()
+        {
+            ieWebBrowser.WBMouseMove += ieWebBrowser_WBMouseMove;
+            ieWebBrowser.WBLButtonUp += ieWebBrowser_WBLButtonUp;
+            ieWebBrowser.DocumentComplete += ieWebBrowser_DocumentComplete;
+            ieWebBrowser.StatusTextChange += ieWebBrowser_StatusTextChange;
+        }
+
+        private void ieWebBrowser_StatusTextChange(object sender, StatusTextChangeEventArgs e)
+        {
+
+        }
+
+        #region 事件
+
+        /// <summary>
+        /// After each document load the lines are added to the body if they are not already there.
+        /// The cached fields may stay null until ElementHighlight fetches them.
+        /// </summary>
+        private void ieWebBrowser_DocumentComplete(object sender, DocumentCompleteEventArgs e)
+        {
+
+            IHTMLDocument3 ieHtmlDocument = ieWebBrowser.GetActiveDocument3();
+            if (ieHtmlDocument == null) return;
+            ieHtmlElementTop = ieHtmlDocument.getElementById(_lvbot +"Top");
+            ieHtmlElementBottom = ieHtmlDocument.getElementById(_lvbot + "Bottom");
+            ieHtmlElementRight = ieHtmlDocument.getElementById(_lvbot + "Right");
+            ieHtmlElementLeft = ieHtmlDocument.getElementById(_lvbot + "Left");
+
+
+            IHTMLElementCollection heads = ieHtmlDocument.getElementsByTagName("body") as IHTMLElementCollection;
+            if (heads != null)
+            {
+                IHTMLElement head = null;
+                foreach (object o in heads)
+                {
+                    head = o as IHTMLElement;
+                    break;
+                }
+                if (head != null)
+                {
+
+                    if (ieHtmlElementTop == null)
+                    {
+                        head.insertAdjacentHTML("beforeEnd", _mDivTopString);
+                    }
+                    
+                    if (ieHtmlElementBottom == null)
+                    {
+                        head.insertAdjacentHTML("beforeEnd", _mDivBottomString);
+                    }
+
+                    if (ieHtmlElementRight == null)
+                    {
+                        head.insertAdjacentHTML("beforeEnd", _mDivRightString);
+                    }
+
+                    if (ieHtmlElementLeft == null)
+                    {
+                        head.insertAdjacentHTML("beforeEnd", _mDivLeftString);
+                    }
+                }
+            }
+        }
+
+        private void ieWebBrowser_WBLButtonUp(object sender, HTMLMouseEventArgs e)
+        {
+            HtmlElementEvent(HtmlElementEventEnum.MouseUp, e);
+            if(OnWbDomMouseUpEvent!=null)
+                OnWbDomMouseUpEvent();
+        }
+
+        private void ieWebBrowser_WBMouseMove(object sender, HTMLMouseEventArgs e)
+        {
+            HtmlElementEvent(HtmlElementEventEnum.MouseMove, e);
+        }
+
+        private void HtmlElementEvent(HtmlElementEventEnum elementEventEnum, HTMLMouseEventArgs domMouseEventArgs)
+        {
+            // The source element is stored even while _isNavigating is set, so that hover and
+            // selection stay off while a page is loading or after a click.
+            _ieHTMLElement = domMouseEventArgs.SrcElement;
+            if (_isNavigating)
+                return;
+            if (_ieHTMLElement != null)
+            {
+                var id = _ieHTMLElement.id == null ? "" : _ieHTMLElement.id;
+                // Events on the outline divs themselves are ignored. Otherwise hovering over a
+                // line would select the line and move it.
+                if (id.IndexOf(_lvbot + "Top") != 0 && id.IndexOf(_lvbot + "Bottom") != 0 &&
+                    id.IndexOf(_lvbot + "Right") != 0 && id.IndexOf(_lvbot + "Left") != 0)
+                {
+                    if (elementEventEnum == HtmlElementEventEnum.MouseMove)
+                    {
+                        GetHtmlElement(_ieHTMLElement);
+                        IHTMLDocument3 geckoDocument = null;
+                        geckoDocument = _ieHTMLElement.document as IHTMLDocument3;
+                        ElementHighlight(geckoDocument, _ieHTMLElement, false, true);
+
+                    }
+                    else if (elementEventEnum == HtmlElementEventEnum.MouseUp)
+                    {
+                        // A left click freezes selection. Calling ElementHighlight(false) turns it
+                        // back on.
+                        _isNavigating = true;
+                    }
+                }
+            }
+        }
+        #endregion
+
+
+        private void GetHtmlElement(IHTMLElement ieHtmlElement)
+        {
+
+            if (ieHtmlElement == null)
+                return;
+            if (OnSelectIeHtmlEmentEvent != null)
+                OnSelectIeHtmlEmentEvent(ieHtmlElement);
+            if (OnGetIeHtmlElementEvent != null)
+            {
+                var dt = new DataTable();
+                dt.Columns.Add("Name");
+                dt.Columns.Add("Value");
+                var rows = dt.Rows;
+                rows.Add("id", ieHtmlElement.id);
+                string nameStr = string.Empty;
+                try
+                {
+                    if ( ieHtmlElement.getAttribute("name",0) != null)
+                        nameStr=( ieHtmlElement.getAttribute("name", 0)).ToString();
+                }
+                catch (Exception ex)
+                {
+
+                    Debug.Write(ex.Message);
+                }
+                rows.Add("name", nameStr);
+                var tagName = ieHtmlElement.tagName;
+                rows.Add("TagName", tagName);
+                rows.Add("ClassName", ieHtmlElement.className);
+                var type = ieHtmlElement.getAttribute("type", 0) != null ? (ieHtmlElement.getAttribute("type", 0)).ToString() : "";
+                // For anything other than INPUT, the Type column reports the lower-case tag name
+                // instead of the type attribute.
+                if (tagName != "INPUT")
+                {
+                    type = ieHtmlElement.tagName.ToLower();
+                }
+                rows.Add("Type", type );
+                var innnerHtml = ieHtmlElement.innerHTML == null ? "" : ieHtmlElement.innerHTML;
+                // The outline divs are appended to body, so the body's HTML contains them. They
+                // are stripped before reporting. Only the Top markup is located; the other three
+                // are built from it by swapping the id suffix and the border side, which depends
+                // on the constructor strings keeping the same layout.
+                if (innnerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"") != -1)
+                {
+                    var topS = innnerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
+                    var topE = innnerHtml.IndexOf("</div>", topS);
+                    var topAll = innnerHtml.Substring(topS, topE - topS + 6);
+                    innnerHtml = innnerHtml.Replace(topAll, "");
+
+                    var bottomAll = topAll.Replace(_lvbot + "Top", _lvbot + "Bottom").Replace("border-bottom", "border-top");
+                    innnerHtml = innnerHtml.Replace(bottomAll, "");
+                    var rightAll = topAll.Replace(_lvbot + "Top", _lvbot + "Right").Replace("border-bottom", "border-left");
+                    innnerHtml = innnerHtml.Replace(rightAll, "");
+
+                    var leftAll = topAll.Replace(_lvbot + "Top", _lvbot + "Left").Replace("border-bottom", "border-right");
+                    innnerHtml = innnerHtml.Replace(leftAll, "");
+                }
+                rows.Add("innerHtml", innnerHtml);
+                var outerHtml = ieHtmlElement.outerHTML == null ? "" : ieHtmlElement.outerHTML;
+                if (outerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"", StringComparison.Ordinal) != -1)
+                {
+                    var topS = outerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
+                    var topE = outerHtml.IndexOf("</div>", topS);
+                    var topAll = outerHtml.Substring(topS, topE - topS + 6);
+                    outerHtml = outerHtml.Replace(topAll, "");
+
+                    var bottomAll = topAll.Replace(_lvbot + "Top", _lvbot + "Bottom").Replace("border-bottom", "border-top");
+                    outerHtml = outerHtml.Replace(bottomAll, "");
+                    var rightAll = topAll.Replace(_lvbot + "Top", _lvbot + "Right").Replace("border-bottom", "border-left");
+                    outerHtml = outerHtml.Replace(rightAll, "");
+
+                    var leftAll = topAll.Replace(_lvbot + "Top", _lvbot + "Left").Replace("border-bottom", "border-right");
+                    outerHtml = outerHtml.Replace(leftAll, "");
+                }
+                rows.Add("OuterHtml", outerHtml);
+                rows.Add("TextContent", ieHtmlElement.outerText);
+                rows.Add("Xpath", HtmlXPathHelper.GetXPathToElement(ieHtmlElement));
+                OnGetIeHtmlElementEvent(dt,ieHtmlElement);
+            }
+        }
+
+        private void ElementHighlight(IHTMLDocument3 geckoDocument, IHTMLElement lightElement,bool flag=false,bool isElement=false)
+        {
+            // All four lines are hidden and reset first, so a failure later on never leaves a
+            // stale outline in place.
+            ElementHighlight(ieWebBrowser.GetActiveDocument3());
+            if (lightElement != null)
+            {
+                if (!isElement)
+                {
+                    GetHtmlElement(lightElement);
+                }
+                // The lines are looked up again in this document, because the cached references
+                // may belong to an earlier page or frame. Any line that is missing is inserted and
+                // then looked up again.
+                ieHtmlElementTop = geckoDocument.getElementById(_lvbot + "Top");
+                ieHtmlElementBottom = geckoDocument.getElementById(_lvbot + "Bottom");
+                ieHtmlElementRight = geckoDocument.getElementById(_lvbot + "Right");
+                ieHtmlElementLeft = geckoDocument.getElementById(_lvbot + "Left");
+
+                IHTMLElement geckoBody = null;
+                IHTMLElementCollection heads = geckoDocument.getElementsByTagName("body") as IHTMLElementCollection;
+                if (heads != null)
+                    foreach (object o in heads)
+                    {
+                        geckoBody = o as IHTMLElement;
+                        break;
+                    }
+                IHTMLElement2 geckoBody1 = null;
+                if (geckoBody != null)
+                {
+                    if (ieHtmlElementTop == null)
+                    {
+                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivTopString);
+                        ieHtmlElementTop =geckoDocument.getElementById(_lvbot + "Top"); 
+                    }
+                    if (ieHtmlElementBottom == null)
+                    {
+                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivBottomString);
+                        ieHtmlElementBottom = geckoDocument.getElementById(_lvbot + "Bottom"); 
+                    }
+                    if (ieHtmlElementRight == null)
+                    {
+                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivRightString);
+                        ieHtmlElementRight = geckoDocument.getElementById(_lvbot + "Right"); 
+                    }
+                    if (ieHtmlElementLeft == null)
+                    {
+                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivLeftString);
+                        ieHtmlElementLeft = geckoDocument.getElementById(_lvbot + "Left"); 
+                    }
+
+                    geckoBody1 = geckoBody as IHTMLElement2;
+                    _mScrollLeft = geckoBody1.scrollLeft;
+                    _mScrollTop = geckoBody1.scrollTop;
+                }
+                var htmlElement = geckoDocument.documentElement as IHTMLElement2;
+
+                // The larger of the body and documentElement scroll offsets is used, because only
+                // one of them is non-zero depending on the document mode. Point is in view
+                // coordinates, so the scroll offset is added to get absolute page positions.
+                _mScrollLeft = htmlElement.scrollLeft > _mScrollLeft ? htmlElement.scrollLeft : _mScrollLeft;
+                _mScrollTop = htmlElement.scrollTop > _mScrollTop ? htmlElement.scrollTop : _mScrollTop;
+
+                
+                Point point = ieWebBrowser.ElementToPoint(lightElement);
+
+                var htmlElement2 = lightElement as IHTMLElement2;
+                int width = lightElement.offsetWidth;
+                var height = lightElement.offsetHeight;
+                // An element with no layout height, such as an inline wrapper, falls back to
+                // scrollHeight so the box still has a visible size.
+                if (height == 0)
+                {
+                    height = htmlElement2.scrollHeight;
+                }
+                // The body and div cases are matched by the runtime COM wrapper class name. They
+                // use the scroll size so the outline covers content that scrolls past the visible
+                // area.
+                var t = ((Object)lightElement).GetType();
+                if (t.Name== "HTMLBodyClass")
+                {
+                    width = htmlElement2.scrollWidth;
+                    height = htmlElement2.scrollHeight;
+                }
+                else if(t.Name== "HTMLDivClass")
+                {
+                    width = htmlElement2.scrollWidth;
+                    height = htmlElement2.scrollHeight;
+                }
+                if (ieHtmlElementTop != null)
+                {
+                    ieHtmlElementTop.style.setAttribute("left", point.X + _mScrollLeft + "px", 0);
+                    ieHtmlElementTop.style.setAttribute("top", point.Y + _mScrollTop  - 1 + "px", 0);
+                    ieHtmlElementTop.style.setAttribute("width", width - 1 + "px", 0);
+                    ieHtmlElementTop.style.setAttribute("height", "0.5px", 0);
+                    ieHtmlElementTop.style.setAttribute("display", "block", 0);
+
+                    var p = ieWebBrowser.ElementToPoint(ieHtmlElementTop);
+
+                    // ElementToPoint on the line just placed is compared with where it should be.
+                    // Any difference, for example from an offset parent, is subtracted from the
+                    // top value. If p.Y is 105 and the target is 99, p1 is 6, so top moves up by
+                    // 6.
+                    if (p.Y != point.Y - 1)
+                    {
+                        var p1 = p.Y - (point.Y - 1);
+                        ieHtmlElementTop.style.setAttribute("top", point.Y + _mScrollTop - 1 - p1 + "px", 0);
+                    }
+                    ieHtmlElementBottom.style.setAttribute("left", point.X + _mScrollLeft + "px", 0);
+                    ieHtmlElementBottom.style.setAttribute("top", point.Y + _mScrollTop + height - 1 + "px", 0);
+                    ieHtmlElementBottom.style.setAttribute("width", width + "px", 0);
+                    ieHtmlElementBottom.style.setAttribute("height", "0.5px", 0);
+                    ieHtmlElementBottom.style.setAttribute("display", "block", 0);
+
+                    var p2 = ieWebBrowser.ElementToPoint(ieHtmlElementBottom);
+
+                    if (p2.Y != point.Y + height - 1)
+                    {
+                        var p1 = p2.Y - (point.Y + height - 1);
+                        ieHtmlElementBottom.style.setAttribute("top", point.Y + _mScrollTop + height - 1 - p1 + "px", 0);
+
+                    }
+                    ieHtmlElementRight.style.setAttribute("left", point.X + _mScrollLeft + width - 1 + "px", 0);
+                    ieHtmlElementRight.style.setAttribute("top", point.Y + _mScrollTop + "px", 0);
+                    ieHtmlElementRight.style.setAttribute("width", "0.5px", 0);
+                    ieHtmlElementRight.style.setAttribute("height", height + "px", 0);
+                    ieHtmlElementRight.style.setAttribute("display", "block", 0);
+                    var p3 = ieWebBrowser.ElementToPoint(ieHtmlElementRight);
+
+                    if (p3.Y != point.Y)
+                    {
+                        var p1 = p3.Y - point.Y;
+                        ieHtmlElementRight.style.setAttribute("top", point.Y + _mScrollTop  - p1 + "px", 0);
+                    }
+                    if (ieHtmlElementLeft != null)
+                    {
+                        ieHtmlElementLeft.style.setAttribute("left", point.X + _mScrollLeft - 1 + "px", 0);
+                        ieHtmlElementLeft.style.setAttribute("top", point.Y + _mScrollTop + "px", 0);
+                        ieHtmlElementLeft.style.setAttribute("width", "0.5px", 0);
+                        ieHtmlElementLeft.style.setAttribute("height", height + "px", 0);
+                        ieHtmlElementLeft.style.setAttribute("display", "block", 0);
+
+                        var p4 = ieWebBrowser.ElementToPoint(ieHtmlElementLeft);
+
+                        if (p4.Y != point.Y)
+                        {
+                            var p1 = p4.Y - point.Y;
+                            ieHtmlElementLeft.style.setAttribute("top", point.Y + _mScrollTop  - p1 + "px", 0);
+                        }
+                        // flag picks the style: a thin blue line for hover, or a thicker green
+                        // line when the element is shown as a search result.
+                        if(!flag)
+                        {
+                            ieHtmlElementTop.style.setAttribute("border-bottom", " 1px solid #0000FF", 0);
+                            ieHtmlElementBottom.style.setAttribute("border-top", " 1px solid #0000FF", 0);
+                            ieHtmlElementRight.style.setAttribute("border-left", " 1px solid #0000FF", 0);
+                            ieHtmlElementLeft.style.setAttribute("border-right", " 1px solid #0000FF", 0);
+                        }
+                        else
+                        {
+                            ieHtmlElementTop.style.setAttribute("border-bottom", " 2px solid #10a007", 0);
+                            ieHtmlElementBottom.style.setAttribute("border-top", " 2px solid #10a007", 0);
+                            ieHtmlElementRight.style.setAttribute("border-left", " 2px solid #10a007", 0);
+                            ieHtmlElementLeft.style.setAttribute("border-right", " 2px solid #10a007", 0);
+                        }
+                    }
+
+
+                }
+            }
+        }
+
+        private void ElementHighlight(IHTMLDocument3 geckoDocument)
+        {
+            if (geckoDocument == null)
+                return;
+            var ele = geckoDocument.getElementById(_lvbot + "Top");
+            if (ele != null)
+            {
+                ele.style.setAttribute("display", "none", 0);
+                ele.style.setAttribute("left", "0px", 0);
+                ele.style.setAttribute("top", "0px", 0);
+                ele.style.setAttribute("width", "0px", 0);
+                ele.style.setAttribute("height", "0px", 0);
+            }
+            var ele1 = geckoDocument.getElementById(_lvbot + "Bottom");
+            if (ele1 != null)
+            {
+                ele1.style.setAttribute("display", "none", 0);
+                ele1.style.setAttribute("left", "0px", 0);
+                ele1.style.setAttribute("top", "0px", 0);
+                ele1.style.setAttribute("width", "0px", 0);
+                ele1.style.setAttribute("height", "0px", 0);
+            }
+            var ele2 = geckoDocument.getElementById(_lvbot + "Right");
+            if (ele2 != null)
+            {
+                ele2.style.setAttribute("display", "none", 0);
+                ele2.style.setAttribute("left", "0px", 0);
+                ele2.style.setAttribute("top", "0px", 0);
+                ele2.style.setAttribute("width", "0px", 0);
+                ele2.style.setAttribute("height", "0px", 0);
+            }
+
+            var ele3 = geckoDocument.getElementById(_lvbot + "Left");
+            if (ele3 != null)
+            {
+                ele3.style.setAttribute("display", "none", 0);
+                ele3.style.setAttribute("left", "0px", 0);
+                ele3.style.setAttribute("top", "0px", 0);
+                ele3.style.setAttribute("width", "0px", 0);
+                ele3.style.setAttribute("height", "0px", 0);
+            }
+        }
+        /// <summary>
+        /// Hides the outline and sets whether hover selection is paused. The cached lines may be
+        /// null or from an old page, so any exception is ignored and the flag is still updated.
+        /// </summary>
+        public void ElementHighlight(bool isNavigating = true)
+        {
+            _ieHTMLElement = null;
+            try
+            {
+                ieHtmlElementTop.style.setAttribute("display", "none", 0);
+                ieHtmlElementBottom.style.setAttribute("display", "none", 0);
+                ieHtmlElementRight.style.setAttribute("display", "none", 0);
+                ieHtmlElementLeft.style.setAttribute("display", "none", 0);
+                ElementHighlight(ieWebBrowser.GetActiveDocument3());
+            }
+            catch (Exception)
+            {
+
+            }
+            _isNavigating = isNavigating;
+            if (!_isNavigating)
+            {
+                if(OnElementHighlightEvent!=null)
+                    OnElementHighlightEvent();
+            }
+        }
+
+        public IHTMLElement GetElementByFindElement(FindElement find, List<VariableInfo> varInfo)
+        {
+            return GetElementByFindElement(ieWebBrowser, find, varInfo);
+        }
+        public List<IHTMLElement> GetElementsByFindElement(FindElement find, List<VariableInfo> varInfo)
+        {
+            return GetElementsByFindElement(ieWebBrowser, find, varInfo);
+        }
+        public static IHTMLElement GetElementByFindElement(cEXWB cEXWB, FindElement find, List<VariableInfo> varInfo)
+        {
+            List<IHTMLElement> els = GetElementsByFindElement(cEXWB, find, varInfo);
+            if (els != null && els.Count > 0)
+            {
+                // With RandomIndex, one match is picked at random. Otherwise ControlIndex is used
+                // as it is, and an index past the end gives null.
+                if (find.RandomIndex)
+                {
+                    if (els.Count > 0)
+                    {
+                        return els[new Random(Guid.NewGuid().GetHashCode()).Next(0, els.Count)];
+                    }
+                }
+                else
+                {
+                    if (els.Count > 0 && find.ControlIndex < els.Count)
+                    {
+                        return els[find.ControlIndex];
+                    }
+                }
+            }
+            return null;
+        }
+        public static List<IHTMLElement> GetElementsByFindElement(cEXWB cEXWB, FindElement find, List<VariableInfo> varInfo)
+        {
+            List<IHTMLElement> returnEls = new List<IHTMLElement>();
+            if (find.FindType == FindType.Xpath)
+            {
+                var xpath = find.Xpath;
+                if (!string.IsNullOrEmpty(xpath))
+                {
+                    // Variable placeholders are replaced only when the marker appears, so plain
+                    // XPaths skip the replacement.
+                    if (xpath.Contains("{-var."))
+                    {
+                        xpath = varInfo.ReplaceVar(xpath);
+                    }
+                    returnEls = GetElements(cEXWB, xpath);
+                }
+            }
+            else if (find.FindType == FindType.Options)
+            {
+                returnEls = GetElementList(cEXWB.GetActiveDocument3(), find.SearchElementList, find.TagName);
+            }
+            else
+            {
+            }
+            return returnEls;
+        }
+
+        public static IHTMLElement GetElement(cEXWB cEXWB, string xpath)
+        {
+            return HtmlXPathHelper.GetHtmlElementByXpath(cEXWB.GetActiveDocument3(), xpath);
+        }
+        public IHTMLElement GetElement(string xpath)
+        {
+            return HtmlXPathHelper.GetHtmlElementByXpath(ieWebBrowser.GetActiveDocument3(), xpath);
+        }
+
+        public static List<IHTMLElement> GetElements(cEXWB cEXWB, string xpath)
+        {
+            return HtmlXPathHelper.GetHtmlElementListByXpath(cEXWB.GetActiveDocument3(), xpath);
+        }
+        public List<IHTMLElement> GetElements(string xpath)
+        {
+            return HtmlXPathHelper.GetHtmlElementListByXpath(ieWebBrowser.GetActiveDocument3(), xpath);
+        }
+        /// <summary>
+        /// The spare XPath is tried only when the main one returns null or an empty list.
+        /// </summary>
+        public List<IHTMLElement> GetElements(string xpath,string spareXpath)
+        {
+            List<IHTMLElement> hs=new List<IHTMLElement>();
+            hs = this.GetElements(xpath);
+            if (hs == null || hs.Count == 0)
+            {
+                hs = this.GetElements(spareXpath);
+            }
+            return hs;
+        }
+
+        public static Bitmap GetElementImage(cEXWB cEXWB,IHTMLElement ele)
+        {
+            // The bitmap has the element's offset size and is drawn from its view position, so
+            // only the part currently in view is captured.
+            Bitmap bmp = new Bitmap(ele.offsetWidth, ele.offsetHeight);
+            Point point = cEXWB.ElementToPoint(ele);
+            cEXWB.DrawToBitmap(bmp, new Rectangle(point.X,point.Y,ele.offsetWidth,ele.offsetHeight));
+            return bmp;
+        }
+        public static Bitmap GetBrowserImage(cEXWB cEXWB)
+        {
+            Bitmap bmp = new Bitmap(cEXWB.Width, cEXWB.Height);
+            cEXWB.DrawToBitmap(bmp, new Rectangle(0, 0, cEXWB.Width, cEXWB.Height));
+            return bmp;
+        }
+
+
+        public int ElementExists(List<IHTMLElement> lst, ref int controlIndex, ref string msg)
+        {
+            
+            if (lst != null)
+            {
+                IHTMLDocument3 ieHtmlDocument = ieWebBrowser.GetActiveDocument3();
+                if (ieHtmlDocument != null)
+                {
+                    // An index out of range or -1 is reset to 0, and the corrected value is passed
+                    // back through ref.
+                    if (controlIndex >= lst.Count)
+                    {
+                        controlIndex = 0;
+                    }
+                    if (controlIndex == -1)
+                        controlIndex = 0;
+                    if (lst.Count > 0)
+                    {
+                        var ieHtmlElement = lst[controlIndex];
+                        try
+                        {
+                            // Scroll errors are ignored so the highlight is still tried.
+                            ieHtmlElement.scrollIntoView(true);
+                        }
+                        catch (Exception ex)
+                        {
+                            
+                        }
+                        ElementHighlight(ieHtmlDocument, ieHtmlElement,true,true);
+                    }
+                    return lst.Count;
+                }
+            }
+            msg = "未查找到元素";
+            return 0;
+        }
+        public int ElementExists(List<IHTMLElement> lst,  ref string msg)
+        {
+            if (lst != null)
+            {
+                IHTMLDocument3 ieHtmlDocument = ieWebBrowser.GetActiveDocument3();
+                if (ieHtmlDocument != null)
+                {
+                    foreach(var ele in lst)
+                    {
+                        ele.scrollIntoView(true);
+                        ElementHighlight(ieHtmlDocument, ele, true,true);
+                    }
+                   
+                    return lst.Count;
+                }
+            }
+            msg = "未查找到元素";
+            return 0;
+        }
+        public int ElementExists(string iframeIndex, List<SearchElement> sclist, string tagName,ref int controlIndex, ref string msg)
+        {
+            IHTMLDocument3 ieHtmlDocument = ieWebBrowser.GetActiveDocument3();
+            if (ieHtmlDocument != null)
+            {
+                var lst = GetElementList(ieHtmlDocument, sclist, tagName);
+                if (controlIndex >= lst.Count)
+                {
+                    controlIndex = 0;
+                }
+                if (controlIndex == -1)
+                    controlIndex = 0;
+                if (lst.Count > 0)
+                {
+                    var ieHtmlElement = lst[controlIndex];
+
+                    ElementHighlight(ieHtmlDocument, ieHtmlElement, true);
+                }
+                // The count is returned even when it is zero, and msg is left untouched in that
+                // case; only a null active document sets msg.
+                return lst.Count;
+            }
+            else
+            {
+                msg = "未查找到元素";
+                return 0;
+            }
+        }
+        /// <summary>
+        /// Returns the elements with tagName that meet every rule in sclist. A null sclist is
+        /// treated as empty. Any exception ends the search and returns whatever was collected so
+        /// far.
+        /// </summary>
+        public static List<IHTMLElement> GetElementList(IHTMLDocument3 geckoDocument, List<SearchElement> sclist,
+            string tagName)
+        {
+            List<IHTMLElement> retEles = new List<IHTMLElement>();
+            try
+            {
+                var b = true;
+                if (sclist == null)
+                {
+                    sclist = new List<SearchElement>();
+                }
+                var retry = true;
+                while (retry)
+                {
+                    retry = false;
+                    // The loop runs at most twice. The second pass starts only when the first
+                    // found nothing and a class rule was ignored, and b is false by then, so retry
+                    // cannot be set again.
+                    var orderResult =
+                    geckoDocument.getElementsByTagName(tagName) != null
+                    ? geckoDocument.getElementsByTagName(tagName) as IHTMLElementCollection
+                    : null;
+                    foreach (IHTMLElement nn in orderResult)
+                    {
+                        int i = 0;
+                        for (int j = 0; j < sclist.Count; j++)
+                        {
+                            SearchElement searchElement = sclist[j];
+                            var at = searchElement.Attribute;
+                            var stopMatch = false;
+                            // When b is false, a class rule counts as matched without being
+                            // checked, so the second pass matches on the other rules alone.
+                            if (at.ToLower() == "class" && !b)
+                            {
+                                i++;
+                            }
+                            else
+                            {
+                                var va = searchElement.Value;
+                                var getAttribute = nn.getAttribute(at, 0);
+                                switch (searchElement.SeachType)
+                                {
+                                    case SeachType.Equal:
+                                        // In Equal mode a missing attribute matches only an empty
+                                        // or null expected value. A present attribute is compared
+                                        // by its ToString text, which is case-sensitive.
+                                        if (getAttribute == null)
+                                        {
+                                            if (string.IsNullOrEmpty(va))
+                                            {
+                                                i++;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            if (getAttribute.ToString() == va)
+                                            {
+                                                i++;
+                                            }
+                                        }
+                                        break;
+                                    // In Like mode the counter goes up when the value is absent or
+                                    // does not contain va. A null attribute counts only when va is
+                                    // non-empty. So a Like rule counts elements that do not
+                                    // contain the value.
+                                    case SeachType.Like:
+                                        if (getAttribute == null)
+                                        {
+                                            if (!string.IsNullOrEmpty(va))
+                                            {
+                                                i++;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            if (!getAttribute.ToString().Contains(va))
+                                            {
+                                                i++;
+                                            }
+                                        }
+                                        break;
+                                    // A RegEx rule counts only when the match count is greater
+                                    // than searchElement.Match. A Match of 0 needs at least one
+                                    // hit. An invalid pattern or a null attribute throws here, the
+                                    // exception is swallowed, and the rule simply does not count.
+                                    case SeachType.RegEx:
+                                        try
+                                        {
+                                            Regex r = new Regex(va,
+                                                RegexOptions.IgnoreCase | RegexOptions.Multiline |
+                                                RegexOptions.Singleline | RegexOptions.CultureInvariant);
+                                            var ma = r.Matches(getAttribute.ToString());
+                                            if (ma.Count > searchElement.Match)
+                                            {
+                                                i++;
+                                            }
+                                        }
+                                        catch
+                                        {
+
+                                        }
+                                        break;
+                                    // Any other search type ends rule checking for this element. i
+                                    // then stays below sclist.Count, so the element is dropped.
+                                    default:
+                                        stopMatch = true;
+                                        break;
+                                }
+                            }
+                            if (stopMatch)
+                                break;
+                        }
+
+                        // An element is kept only when every rule counted. With an empty rule
+                        // list, 0 == 0, so every element with the tag is returned.
+                        if (i == sclist.Count)
+                        {
+                             retEles.Add(nn);
+                        }
+                    }
+                    if (retEles.Count == 0 && b)
+                    {
+                        for (int j = 0; j < sclist.Count; j++)
+                        {
+                            SearchElement searchElement = sclist[j];
+                            var at = searchElement.Attribute;
+                            // The retry happens only when a class rule exists alongside at least
+                            // one other rule. A lone class rule is never relaxed, since skipping
+                            // it would match every element with the tag.
+                            if (at.ToLower() == "class" && sclist.Count > 1)
+                            {
+                                b = false;
+                                retry = true;
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+            return retEles;
+        }
+
+        public static string GetValueByAttributeName(IHTMLElement element, string attributeName)
+        {
+            var value = "";
+            if (string.IsNullOrEmpty(attributeName))
+            {
+                value = "";
+            }
+            else
+            {
+                // style is read with getAttribute, because the style property of the COM wrapper
+                // is an object, not the style text.
+                if (attributeName.ToLower() == "style")
+                {
+                    var at = element.getAttribute(attributeName, 0);
+                    if (at != null)
+                        value = at.ToString();
+                }
+                else
+                {
+                    // A property of the COM wrapper whose name matches without regard to case wins
+                    // over the raw attribute. A property that throws on read is skipped.
+                    Type T = element.GetType();
+                    PropertyInfo[] m_sortable_properties = T.GetProperties();
+                    if (m_sortable_properties != null)
+                        foreach (PropertyInfo pro in m_sortable_properties)
+                        {
+
+                            try
+                            {
+                                var proValue = pro.GetValue(element, null) == null
+                                    ? ""
+                                    : pro.GetValue(element, null).ToString();
+                                if (pro.Name.ToLower() == attributeName.ToLower())
+                                {
+                                    value = proValue;
+                                    return value;
+                                }
+
+                            }
+                            catch (Exception ex)
+                            {
+
+                            }
+                        }
+                    var at1 = element.getAttribute(attributeName, 0);
+                    if (at1 != null)
+                        value = at1.ToString();
+                }
+            }
+            return value;
+        }
+        /// <summary>
+        /// The value is written to a property whose name matches without regard to case. If no
+        /// property matches, or every set throws, the value is written as an attribute instead.
+        /// </summary>
+        public static void SetValueByAttributeName(IHTMLElement element, string attributeName, string value)
+        {
+            Type T = element.GetType();
+            PropertyInfo[] m_sortable_properties = T.GetProperties();
+            if (m_sortable_properties != null)
+                foreach (PropertyInfo pro in m_sortable_properties)
+                {
+                    try
+                    {
+                        var proValue = pro.GetValue(element, null) == null
+                              ? ""
+                              : pro.GetValue(element, null).ToString();
+                        if (pro.Name.ToLower() == attributeName.ToLower())
+                        {
+                            T.GetProperty(pro.Name).SetValue(element, value, null);
+                            return;
+                        }
+
+                    }
+                    catch
+                    {
+
+                    }
+                }
+            element.setAttribute(attributeName, value, 0);
+         
+        }
+    }
+}
