@@ -16,8 +16,6 @@ using LpSdk.Struct;
 
 namespace LpBrowser.IE
 {
-    public delegate void GetIeHtmlElementDelegate(DataTable dt,IHTMLElement ele);
-    public delegate void SelectIeHtmlEmentDelegate(IHTMLElement ieHtmlElement); 
     public class IeHelper
     {
 
