@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System.Xml.XPath;
 using HtmlAgilityPack;
 
 namespace StandIn
@@ -80,6 +79,22 @@ namespace StandIn
         public static IEnumerable<HtmlNode> Select(HtmlNode node, string xpath)
         {
             return node.CreateNavigator().Select(xpath).Cast<HtmlNodeNavigator>().Select(n => n.CurrentNode).ToList();
+        }
+
+        /// <summary>
+        /// The DOM nodeName: the upper-case tag of an element, else "#document", "#text" or "#comment".
+        /// </summary>
+        public static string NodeName(HtmlNode node)
+        {
+            switch (node.NodeType)
+            {
+                case HtmlNodeType.Element:
+                    return node.Name.ToUpperInvariant();
+                case HtmlNodeType.Document:
+                    return "#document";
+                default:
+                    return "#" + node.NodeType.ToString().ToLowerInvariant();
+            }
         }
 
         public static string Text(HtmlNode node)

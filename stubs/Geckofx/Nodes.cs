@@ -74,18 +74,7 @@ namespace Gecko
 
         public virtual string NodeName
         {
-            get
-            {
-                switch (Node.NodeType)
-                {
-                    case HtmlNodeType.Element:
-                        return Node.Name.ToUpperInvariant();
-                    case HtmlNodeType.Document:
-                        return "#document";
-                    default:
-                        return "#" + Node.NodeType.ToString().ToLowerInvariant();
-                }
-            }
+            get { return Dom.NodeName(Node); }
         }
 
         public virtual string NodeValue

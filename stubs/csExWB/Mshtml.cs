@@ -152,18 +152,7 @@ namespace IfacesEnumsStructsClasses
 
         public string nodeName
         {
-            get
-            {
-                switch (Node.NodeType)
-                {
-                    case HtmlNodeType.Element:
-                        return Node.Name.ToUpperInvariant();
-                    case HtmlNodeType.Document:
-                        return "#document";
-                    default:
-                        return "#" + Node.NodeType.ToString().ToLowerInvariant();
-                }
-            }
+            get { return Dom.NodeName(Node); }
         }
 
         protected static IHTMLElementCollection Elements(IEnumerable<HtmlNode> nodes)
