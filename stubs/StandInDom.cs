@@ -246,6 +246,14 @@ namespace StandIn
             return new RectangleF(Pixels(node, "left"), Pixels(node, "top"), Pixels(node, "width"), Pixels(node, "height"));
         }
 
+        /// <summary>
+        /// The element's box in whole pixels.
+        /// </summary>
+        public static Rectangle Bounds(HtmlNode node)
+        {
+            return Rectangle.Round(Box(node));
+        }
+
         public static bool Hidden(HtmlNode node)
         {
             return GetStyle(node, "display") == "none";

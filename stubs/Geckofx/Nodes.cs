@@ -154,12 +154,12 @@ namespace Gecko
 
         public int ScrollWidth
         {
-            get { return (int)Math.Round(Dom.Box(Node).Width); }
+            get { return Dom.Bounds(Node).Width; }
         }
 
         public int ScrollHeight
         {
-            get { return (int)Math.Round(Dom.Box(Node).Height); }
+            get { return Dom.Bounds(Node).Height; }
         }
     }
 
@@ -205,27 +205,27 @@ namespace Gecko
         /// </summary>
         public Rectangle[] ClientRects
         {
-            get { return Dom.Hidden(Node) ? new Rectangle[0] : new[] { Rectangle.Round(Dom.Box(Node)) }; }
+            get { return Dom.Hidden(Node) ? new Rectangle[0] : new[] { Dom.Bounds(Node) }; }
         }
 
         public int OffsetLeft
         {
-            get { return Rectangle.Round(Dom.Box(Node)).Left; }
+            get { return Dom.Bounds(Node).Left; }
         }
 
         public int OffsetTop
         {
-            get { return Rectangle.Round(Dom.Box(Node)).Top; }
+            get { return Dom.Bounds(Node).Top; }
         }
 
         public int OffsetWidth
         {
-            get { return Rectangle.Round(Dom.Box(Node)).Width; }
+            get { return Dom.Bounds(Node).Width; }
         }
 
         public int OffsetHeight
         {
-            get { return Rectangle.Round(Dom.Box(Node)).Height; }
+            get { return Dom.Bounds(Node).Height; }
         }
 
         public void ScrollIntoView(bool top)

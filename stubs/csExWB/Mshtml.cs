@@ -230,12 +230,12 @@ namespace IfacesEnumsStructsClasses
 
         public int offsetWidth
         {
-            get { return System.Drawing.Rectangle.Round(Dom.Box(Node)).Width; }
+            get { return Dom.Bounds(Node).Width; }
         }
 
         public int offsetHeight
         {
-            get { return System.Drawing.Rectangle.Round(Dom.Box(Node)).Height; }
+            get { return Dom.Bounds(Node).Height; }
         }
 
         public int scrollLeft { get; set; }

@@ -38,7 +38,7 @@ namespace csExWB
         /// </summary>
         public Point ElementToPoint(IHTMLElement element)
         {
-            return Rectangle.Round(Dom.Box(((HTMLElement)element).Node)).Location;
+            return Dom.Bounds(((HTMLElement)element).Node).Location;
         }
 
         /// <summary>
