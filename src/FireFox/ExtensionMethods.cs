@@ -215,9 +215,9 @@ namespace LpBrowser.FireFox
                 }
                 xpaths.Add(xpath);
             }
-            // Text is matched only for an element with no child nodes whose whole text is one of
-            // the next-page keywords.
-            if ((el.ChildNodes == null || el.ChildNodes.Length == 0) && el.TextContent != null && CustomizedDic.NextPageDic.Contains(el.TextContent))
+            // Text is matched only for an element whose only child node is its text, and whose
+            // whole text is one of the next-page keywords.
+            if ((el.ChildNodes != null && el.ChildNodes.Length == 1 && el.ChildNodes.First().NodeName == "#text") && el.TextContent != null && CustomizedDic.NextPageDic.Contains(el.TextContent))
             {
                 xpath = string.Format("//{0}[text()='{1}']", el.TagName.ToLower(), el.TextContent);
                 if (el.OwnerDocument.GetElements(xpath).Count() < 1)
