@@ -758,21 +758,20 @@ namespace LpBrowser.IE
                                             }
                                         }
                                         break;
-                                    // In Like mode the counter goes up when the value is absent or
-                                    // does not contain va. A null attribute counts only when va is
-                                    // non-empty. So a Like rule counts elements that do not
-                                    // contain the value.
+                                    // In Like mode the counter goes up when the attribute
+                                    // contains va. As in Equal mode, a null attribute counts only
+                                    // when va is empty or null.
                                     case SeachType.Like:
                                         if (getAttribute == null)
                                         {
-                                            if (!string.IsNullOrEmpty(va))
+                                            if (string.IsNullOrEmpty(va))
                                             {
                                                 i++;
                                             }
                                         }
                                         else
                                         {
-                                            if (!getAttribute.ToString().Contains(va))
+                                            if (getAttribute.ToString().Contains(va))
                                             {
                                                 i++;
                                             }
