@@ -210,13 +210,13 @@ namespace LpBrowser.Tests
             var index = 9;
             var msg = "";
 
-            Assert.Equal(2, helper.ElementExists("", Rules("class", SeachType.Equal, "fruit"), "li", ref index, ref msg));
+            Assert.Equal(2, helper.ElementExists("", Pages.Rules("class", SeachType.Equal, "fruit"), "li", ref index, ref msg));
             Assert.Equal(0, index);
             Assert.Contains("#10a007", browser.Document.GetElements("//div[starts-with(@id, 'lvbot')]").First().GetAttribute("style"));
             Assert.Equal(4, helper.ElementExists(items, ref index, ref msg));
             Assert.Equal(4, helper.ElementExists(items, ref msg));
             Assert.Equal("", msg);
-            Assert.Equal(0, helper.ElementExists("5,", Rules("class", SeachType.Equal, "fruit"), "li", ref index, ref msg));
+            Assert.Equal(0, helper.ElementExists("5,", Pages.Rules("class", SeachType.Equal, "fruit"), "li", ref index, ref msg));
             Assert.Equal("未查找到元素", msg);
         }
 
@@ -226,14 +226,13 @@ namespace LpBrowser.Tests
             var helper = new GeckoFxHelper(Open("page.html"));
             var index = 0;
             var msg = "";
-            var classAndTitle = Rules("class", SeachType.Equal, "nope");
-            classAndTitle.AddRange(Rules("title", SeachType.Equal, "last"));
+            var classAndTitle = Pages.Rules("class", SeachType.Equal, "nope");
+            classAndTitle.AddRange(Pages.Rules("title", SeachType.Equal, "last"));
 
-            Assert.Equal(3, helper.ElementExists("", Rules("class", SeachType.Like, "fruit"), "li", ref index, ref msg));
-            Assert.Equal(1, helper.ElementExists("", Rules("class", SeachType.Like, "red"), "li", ref index, ref msg));
-            Assert.Equal(1, helper.ElementExists("", Rules("class", SeachType.RegEx, "R", 1), "li", ref index, ref msg));
+            Assert.Equal(1, helper.ElementExists("", Pages.Rules("class", SeachType.Like, "red"), "li", ref index, ref msg));
+            Assert.Equal(1, helper.ElementExists("", Pages.Rules("class", SeachType.RegEx, "R", 1), "li", ref index, ref msg));
             Assert.Equal(1, helper.ElementExists("", classAndTitle, "li", ref index, ref msg));
-            Assert.Equal(0, helper.ElementExists("", Rules("class", SeachType.Equal, "nope"), "li", ref index, ref msg));
+            Assert.Equal(0, helper.ElementExists("", Pages.Rules("class", SeachType.Equal, "nope"), "li", ref index, ref msg));
         }
 
         [Fact]
@@ -248,12 +247,7 @@ namespace LpBrowser.Tests
             Assert.Equal("", helper.GetIframeIndex(browser.Document.Body));
             Assert.Equal("1,", helper.GetIframeIndex(link));
             Assert.Same(link.OwnerDocument, GeckoHelpers.GetIhtmlDocument2(browser.Document, "1,"));
-            Assert.Equal(1, helper.ElementExists("1,", Rules("href", SeachType.Equal, "/p2"), "a", ref index, ref msg));
-        }
-
-        static List<SearchElement> Rules(string attribute, SeachType type, string value, int match = 0)
-        {
-            return new List<SearchElement> { new SearchElement { Attribute = attribute, SeachType = type, Value = value, Match = match } };
+            Assert.Equal(1, helper.ElementExists("1,", Pages.Rules("href", SeachType.Equal, "/p2"), "a", ref index, ref msg));
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using LpSdk.Enum;
+using LpSdk.Struct;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,6 +14,14 @@ namespace LpBrowser.Tests
         public static string Path(string name)
         {
             return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pages", name);
+        }
+
+        /// <summary>
+        /// A search with one rule.
+        /// </summary>
+        public static List<SearchElement> Rules(string attribute, SeachType type, string value, int match = 0)
+        {
+            return new List<SearchElement> { new SearchElement { Attribute = attribute, SeachType = type, Value = value, Match = match } };
         }
     }
 }
