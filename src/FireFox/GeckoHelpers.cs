@@ -47,7 +47,7 @@ namespace LpBrowser.FireFox
         /// </summary>
         public static IEnumerable<GeckoHtmlElement> GetElements(this GeckoNode node, string xpath)
         {
-            return node.EvaluateXPath(xpath).GetNodes().OfType<GeckoHtmlElement>().ToList();
+            return node.EvaluateXPath(xpath).GetNodes().OfType<GeckoHtmlElement>();
         }
 
         /// <summary>

@@ -113,9 +113,6 @@ namespace Gecko
 
     public class GeckoElement : GeckoNode
     {
-        int scrollLeft;
-        int scrollTop;
-
         internal GeckoElement(HtmlNode node) : base(node)
         {
         }
@@ -140,17 +137,9 @@ namespace Gecko
             get { return new GeckoNamedNodeMap(Node); }
         }
 
-        public int ScrollLeft
-        {
-            get { return scrollLeft; }
-            set { scrollLeft = value; }
-        }
+        public int ScrollLeft { get; set; }
 
-        public int ScrollTop
-        {
-            get { return scrollTop; }
-            set { scrollTop = value; }
-        }
+        public int ScrollTop { get; set; }
 
         public int ScrollWidth
         {
