@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -172,7 +171,7 @@ namespace LpBrowser.Tests
             var picked = new List<string>();
             Dictionary<string, string> rows = null;
             helper.OnSelectHtmlEmentEvent += e => picked.Add(e.TagName);
-            helper.OnGetHtmlElementEvent += (table, e) => rows = table.Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1]);
+            helper.OnGetHtmlElementEvent += (table, e) => rows = Pages.Rows(table);
             helper.OnWbDomMouseUpEvent += () => picked.Add("up");
             helper.OnElementHighlightEvent += () => picked.Add("highlight");
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
 using System.Linq;
 using csExWB;
@@ -157,7 +156,7 @@ namespace LpBrowser.Tests
             var picked = new List<string>();
             Dictionary<string, string> rows = null;
             helper.OnSelectIeHtmlEmentEvent += e => picked.Add(e.tagName);
-            helper.OnGetIeHtmlElementEvent += (table, e) => rows = table.Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1]);
+            helper.OnGetIeHtmlElementEvent += (table, e) => rows = Pages.Rows(table);
             helper.OnWbDomMouseUpEvent += () => picked.Add("up");
             helper.OnElementHighlightEvent += () => picked.Add("highlight");
 

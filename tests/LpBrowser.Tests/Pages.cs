@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Data;
+using System.Linq;
 using LpSdk.Enum;
 using LpSdk.Struct;
 using Xunit;
@@ -22,6 +23,14 @@ namespace LpBrowser.Tests
         public static List<SearchElement> Rules(string attribute, SeachType type, string value, int match = 0)
         {
             return new List<SearchElement> { new SearchElement { Attribute = attribute, SeachType = type, Value = value, Match = match } };
+        }
+
+        /// <summary>
+        /// A picked element's DataTable as Name to Value.
+        /// </summary>
+        public static Dictionary<string, string> Rows(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1]);
         }
     }
 }
