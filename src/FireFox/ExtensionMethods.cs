@@ -146,7 +146,7 @@ namespace LpBrowser.FireFox
         }
 
         /// <summary>
-        /// Collects XPath candidates that match el from its id, class, other attributes and
+        /// Collects XPath candidates that select el alone from its id, class, other attributes and
         /// next-page text, joined by "$^&amp;"; returns "" when none apply, which makes the caller
         /// keep walking up.
         /// </summary>
@@ -191,9 +191,8 @@ namespace LpBrowser.FireFox
             if (el.Attributes["class"] != null)
             {
                 xpath = string.Format("//{0}[@class = '{1}']", el.TagName.ToLower(), el.Attributes["class"].NodeValue);
-                // A class candidate is kept whenever at least one element matches, so it may also
-                // match other elements with the same class.
-                if (el.OwnerDocument.GetElements(xpath).Count() < 1)
+                // A class candidate is kept only when it selects this one element.
+                if (el.OwnerDocument.GetElements(xpath).Count() != 1)
                 {
                     xpath = "";
                 }
@@ -209,7 +208,7 @@ namespace LpBrowser.FireFox
                 if (attribute.NodeName == "href" && attribute.NodeValue == "" || attribute.NodeValue == "/")
                 { continue; }
                 xpath = string.Format("//{0}[@{1} = '{2}']", el.TagName.ToLower(), attribute.NodeName, attribute.NodeValue);
-                if (el.OwnerDocument.GetElements(xpath).Count() < 1)
+                if (el.OwnerDocument.GetElements(xpath).Count() != 1)
                 {
                     continue;
                 }
@@ -220,7 +219,7 @@ namespace LpBrowser.FireFox
             if ((el.ChildNodes != null && el.ChildNodes.Length == 1 && el.ChildNodes.First().NodeName == "#text") && el.TextContent != null && CustomizedDic.NextPageDic.Contains(el.TextContent))
             {
                 xpath = string.Format("//{0}[text()='{1}']", el.TagName.ToLower(), el.TextContent);
-                if (el.OwnerDocument.GetElements(xpath).Count() < 1)
+                if (el.OwnerDocument.GetElements(xpath).Count() != 1)
                 {
                     xpath = "";
                 }

@@ -137,15 +137,15 @@ namespace LpBrowser.Tests
         public void CalculateXpathOfElementStepsUpToAUniqueLocator()
         {
             var browser = Open("page.html");
-            var item = Find(browser, "//ul/li[3]");
+            var item = Find(browser, "//ul/li[1]");
             var last = Find(browser, "//li[@title='last']");
             const string main = "//div[@id='main']$^&//div[@id = 'main']$^&//div[@style = '" + MainStyle + "']";
 
             var xpath = item.CalculateXpathOfElement();
 
-            Assert.Equal(main + "/ul/li[3]", xpath);
+            Assert.Equal(main + "/ul/li[1]", xpath);
             Assert.Same(item, browser.Document.GetElements(xpath.Split(new[] { "$^&" }, 0).Last()).Single());
-            Assert.Equal("//li[@class = 'fruit']$^&//li[@title = 'last']", last.CalculateXpathOfElement());
+            Assert.Equal("//li[@title = 'last']", last.CalculateXpathOfElement());
             Assert.Equal(main + "/ul/li[4]", last.CalculateXpathOfElement((GeckoHtmlElement)last.Parent));
             Assert.Equal(13, Find(browser, "//ul").GetDescendants().Count());
         }
