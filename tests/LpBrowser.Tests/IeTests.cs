@@ -65,6 +65,8 @@ namespace LpBrowser.Tests
             Assert.Equal(new[] { "Apple", "Cherry", "Plum & pear", "Fig" }, Texts(HtmlXPathHelper.GetHtmlElementListByXpath(document, "/html/body/div/ul/li")));
             Assert.Equal(new[] { "Cherry" }, Texts(HtmlXPathHelper.GetHtmlElementListByXpath(document, "//ul/li[2]")));
             Assert.Equal(new[] { "Apple", "Fig" }, Texts(HtmlXPathHelper.GetHtmlElementListByXpath(document, "//li[@class='fruit']")));
+            Assert.Equal(new[] { "Apple", "Cherry", "Fig" }, Texts(HtmlXPathHelper.GetHtmlElementListByXpath(document, "//li/@*[last()]/..")));
+            Assert.Equal("FORM", HtmlXPathHelper.GetHtmlElementByXpath(document, "//form | //li/..").tagName);
             Assert.Equal("Plum & pear", HtmlXPathHelper.GetHtmlElementByXpath(document, "//li[text()='Plum & pear']").outerText);
             Assert.Equal(new string[] { null }, Texts(HtmlXPathHelper.GetHtmlElementListByXpath(document, "//li[4]/text()")));
             Assert.Null(HtmlXPathHelper.GetHtmlElementByXpath(document, "//li[5]"));

@@ -9,8 +9,10 @@ namespace LpBrowser.IE.Xpath
 	#region Base node class
 
 	/// <summary>
-	/// Cursor over the MSHTML DOM that backs HtmlXPathNavigator. Navigation methods may move this
-	/// cursor in place and return it, so a caller that needs the old position must Clone first.
+	/// Cursor over the MSHTML DOM that backs HtmlXPathNavigator. Element and attribute cursors
+	/// return a new cursor from a sibling or attribute move, because other cursors hold them as
+	/// their parent or clone them; a text cursor may move in place and return itself, so a caller
+	/// that needs its old position must Clone first.
 	/// </summary>
 	internal abstract class NodeCursor
 	{
@@ -255,12 +257,13 @@ namespace LpBrowser.IE.Xpath
 
 		public override NodeCursor NextSibling()
 		{
-			// Advances the index in place before reading the item; if that item is text a new
-			// TextCursor comes back and this cursor is left at the new index.
+			// A copy at the next index reads the item, so this cursor, which child cursors hold as
+			// their parent, stays where it is.
 			if (GetChildren() != null && GetPosition() < GetChildren().length - 1)
 			{
-				this.SetPosition(this.GetPosition() + 1);
-				return GetXhtmlNode();
+				var next = new ElementCursor(this);
+				next.SetPosition(this.GetPosition() + 1);
+				return next.GetXhtmlNode();
 			}
 			return null;
 		}
@@ -269,8 +272,9 @@ namespace LpBrowser.IE.Xpath
 		{
 			if (GetChildren() != null && GetPosition() != 0)
 			{
-				this.SetPosition(this.GetPosition() - 1);
-				return GetXhtmlNode();
+				var previous = new ElementCursor(this);
+				previous.SetPosition(this.GetPosition() - 1);
+				return previous.GetXhtmlNode();
 			}
 			return null;
 		}
@@ -425,8 +429,8 @@ namespace LpBrowser.IE.Xpath
 	#region Attribute node class
 
 	/// <summary>
-	/// Attribute node driven by a live enumerator; NextAttribute advances it and returns this same
-	/// cursor.
+	/// Attribute node driven by a live enumerator; NextAttribute returns a new cursor on the next
+	/// attribute and leaves this one where it is.
 	/// </summary>
 	internal sealed class AttributeCursor : NodeCursor
 	{
@@ -439,13 +443,18 @@ namespace LpBrowser.IE.Xpath
 		}
 
 		/// <summary>
-		/// Shares the enumerator, so a clone and its source move together through the attribute
-		/// list.
+		/// Takes an enumerator of its own over the parent's attributes, moved to the same attribute,
+		/// so a clone and its source move apart.
 		/// </summary>
 		public AttributeCursor(AttributeCursor node)
 			: base(node.GetParent())
 		{
-			this.SetEnumerator(node.GetEnumerator());
+			var attributes = (IHTMLAttributeCollection)((IHTMLDOMNode)node.GetParent().GetUnderlyingObject()).attributes;
+			var enumerator = attributes.GetEnumerator();
+			while (enumerator.MoveNext() && enumerator.Current != node.GetEnumerator().Current)
+			{
+			}
+			this.SetEnumerator(enumerator);
 		}
 
 		#region Accessors
@@ -512,8 +521,9 @@ namespace LpBrowser.IE.Xpath
 
 		public override NodeCursor NextAttribute()
 		{
-			return (GetEnumerator().MoveNext()
-				? this
+			var next = new AttributeCursor(this);
+			return (next.GetEnumerator().MoveNext()
+				? next
 				: null);
 		}
 
