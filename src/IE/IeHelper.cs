@@ -594,11 +594,18 @@ namespace LpBrowser.IE
 
         public static Bitmap GetElementImage(cEXWB cEXWB,IHTMLElement ele)
         {
-            // The bitmap has the element's offset size and is drawn from its view position, so
-            // only the part currently in view is captured.
+            // The bitmap has the element's offset size and is cut from the browser's image at the
+            // element's view position, so only the part currently in view is captured. An element
+            // with no width or height, such as a hidden one, has no image and gives null.
+            if (ele.offsetWidth <= 0 || ele.offsetHeight <= 0)
+                return null;
             Bitmap bmp = new Bitmap(ele.offsetWidth, ele.offsetHeight);
             Point point = cEXWB.ElementToPoint(ele);
-            cEXWB.DrawToBitmap(bmp, new Rectangle(point.X,point.Y,ele.offsetWidth,ele.offsetHeight));
+            using (Bitmap browserImage = GetBrowserImage(cEXWB))
+            using (Graphics graphics = Graphics.FromImage(bmp))
+            {
+                graphics.DrawImage(browserImage, new Rectangle(0, 0, bmp.Width, bmp.Height), new Rectangle(point.X, point.Y, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
+            }
             return bmp;
         }
         public static Bitmap GetBrowserImage(cEXWB cEXWB)

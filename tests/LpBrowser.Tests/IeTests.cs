@@ -210,11 +210,14 @@ namespace LpBrowser.Tests
         {
             var browser = Open("page.html");
             browser.Size = new Size(500, 400);
+            browser.Paint += (s, e) => e.Graphics.FillRectangle(Brushes.Red, 10, 20, 400, 300);
 
             var element = IeHelper.GetElementImage(browser, browser.GetActiveDocument3().getElementById("main"));
             var page = IeHelper.GetBrowserImage(browser);
 
             Assert.Equal(new Size(400, 300), element.Size);
+            Assert.Equal(Color.Red.ToArgb(), element.GetPixel(0, 0).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), element.GetPixel(399, 299).ToArgb());
             Assert.Equal(new Size(500, 400), page.Size);
         }
     }
