@@ -516,7 +516,7 @@ namespace LpBrowser.IE
             if (els != null && els.Count > 0)
             {
                 // With RandomIndex, one match is picked at random. Otherwise ControlIndex is used
-                // as it is, and an index past the end gives null.
+                // as it is, -1 picks the first match, and an index past the end gives null.
                 if (find.RandomIndex)
                 {
                     if (els.Count > 0)
@@ -528,7 +528,7 @@ namespace LpBrowser.IE
                 {
                     if (els.Count > 0 && find.ControlIndex < els.Count)
                     {
-                        return els[find.ControlIndex];
+                        return els[find.ControlIndex == -1 ? 0 : find.ControlIndex];
                     }
                 }
             }

@@ -99,6 +99,8 @@ namespace LpBrowser.Tests
             Assert.Equal(new[] { "Fig" }, Texts(helper.GetElementsByFindElement(byXpath, vars)));
             Assert.Equal(new[] { "Apple", "Cherry", "Fig" }, Texts(helper.GetElementsByFindElement(byRules, vars)));
             Assert.Equal("Cherry", helper.GetElementByFindElement(byRules, vars).outerText);
+            byRules.ControlIndex = -1;
+            Assert.Equal("Apple", helper.GetElementByFindElement(byRules, vars).outerText);
             byRules.ControlIndex = 3;
             Assert.Null(helper.GetElementByFindElement(byRules, vars));
             byRules.RandomIndex = true;
