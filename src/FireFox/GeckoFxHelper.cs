@@ -280,16 +280,13 @@ namespace LpBrowser.FireFox
                     // from the opening tag of the Top div through its end tag.
                     var s = innerHtml.Substring(index, index2 - index + 6);
                     innerHtml = innerHtml.Replace(s, "");
-                    // The other three divs are rebuilt from the Top div's text by swapping the id
-                    // suffix and border side, because their markup differs from the Top div only
-                    // in those two places. If the inserted strings or live styles change, these
-                    // rebuilt strings no longer match and the divs stay in the output.
-                    var s2 = s.Replace(_lvbot + "Top", _lvbot + "Bottom").Replace("border-bottom", "border-top");
-                    innerHtml = innerHtml.Replace(s2, "");
-                    var s3 = s.Replace(_lvbot + "Top", _lvbot + "Right").Replace("border-bottom", "border-left");
-                    innerHtml = innerHtml.Replace(s3, "");
-                    var s4 = s.Replace(_lvbot + "Top", _lvbot + "Left").Replace("border-bottom", "border-right");
-                    innerHtml = innerHtml.Replace(s4, "");
+                    // The other three divs are cut the same way, each from its own opening tag,
+                    // because their sizes and positions differ from the Top div's.
+                    foreach (var side in new[] { "Bottom", "Right", "Left" })
+                    {
+                        index = innerHtml.IndexOf("<div id=\"" + _lvbot + side + "\"");
+                        if (index != -1) innerHtml = innerHtml.Remove(index, innerHtml.IndexOf("</div>", index) - index + 6);
+                    }
                 }
 
                 dataRowCollection.Add("innerHtml", innerHtml);
@@ -306,12 +303,11 @@ namespace LpBrowser.FireFox
                     var index2 = outerHtml.IndexOf("</div>", index);
                     var s = outerHtml.Substring(index, index2 - index + 6);
                     outerHtml = outerHtml.Replace(s, "");
-                    var s2 = s.Replace(_lvbot + "Top", _lvbot + "Bottom").Replace("border-bottom", "border-top");
-                    outerHtml = outerHtml.Replace(s2, "");
-                    var s3 = s.Replace(_lvbot + "Top", _lvbot + "Right").Replace("border-bottom", "border-left");
-                    outerHtml = outerHtml.Replace(s3, "");
-                    var s4 = s.Replace(_lvbot + "Top", _lvbot + "Left").Replace("border-bottom", "border-right");
-                    outerHtml = outerHtml.Replace(s4, "");
+                    foreach (var side in new[] { "Bottom", "Right", "Left" })
+                    {
+                        index = outerHtml.IndexOf("<div id=\"" + _lvbot + side + "\"");
+                        if (index != -1) outerHtml = outerHtml.Remove(index, outerHtml.IndexOf("</div>", index) - index + 6);
+                    }
                 }
                 dataRowCollection.Add("OuterHtml", outerHtml);
 

@@ -219,9 +219,8 @@ namespace LpBrowser.IE
                 rows.Add("Type", type );
                 var innnerHtml = ieHtmlElement.innerHTML == null ? "" : ieHtmlElement.innerHTML;
                 // The outline divs are appended to body, so the body's HTML contains them. They
-                // are stripped before reporting. Only the Top markup is located; the other three
-                // are built from it by swapping the id suffix and the border side, which depends
-                // on the constructor strings keeping the same layout.
+                // are stripped before reporting, each from its own opening tag to its end tag,
+                // because their sizes and positions differ.
                 if (innnerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"") != -1)
                 {
                     var topS = innnerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
@@ -229,13 +228,11 @@ namespace LpBrowser.IE
                     var topAll = innnerHtml.Substring(topS, topE - topS + 6);
                     innnerHtml = innnerHtml.Replace(topAll, "");
 
-                    var bottomAll = topAll.Replace(_lvbot + "Top", _lvbot + "Bottom").Replace("border-bottom", "border-top");
-                    innnerHtml = innnerHtml.Replace(bottomAll, "");
-                    var rightAll = topAll.Replace(_lvbot + "Top", _lvbot + "Right").Replace("border-bottom", "border-left");
-                    innnerHtml = innnerHtml.Replace(rightAll, "");
-
-                    var leftAll = topAll.Replace(_lvbot + "Top", _lvbot + "Left").Replace("border-bottom", "border-right");
-                    innnerHtml = innnerHtml.Replace(leftAll, "");
+                    foreach (var side in new[] { "Bottom", "Right", "Left" })
+                    {
+                        var sideS = innnerHtml.IndexOf("<div id=\"" + _lvbot + side + "\"");
+                        if (sideS != -1) innnerHtml = innnerHtml.Remove(sideS, innnerHtml.IndexOf("</div>", sideS) - sideS + 6);
+                    }
                 }
                 rows.Add("innerHtml", innnerHtml);
                 var outerHtml = ieHtmlElement.outerHTML == null ? "" : ieHtmlElement.outerHTML;
@@ -246,13 +243,11 @@ namespace LpBrowser.IE
                     var topAll = outerHtml.Substring(topS, topE - topS + 6);
                     outerHtml = outerHtml.Replace(topAll, "");
 
-                    var bottomAll = topAll.Replace(_lvbot + "Top", _lvbot + "Bottom").Replace("border-bottom", "border-top");
-                    outerHtml = outerHtml.Replace(bottomAll, "");
-                    var rightAll = topAll.Replace(_lvbot + "Top", _lvbot + "Right").Replace("border-bottom", "border-left");
-                    outerHtml = outerHtml.Replace(rightAll, "");
-
-                    var leftAll = topAll.Replace(_lvbot + "Top", _lvbot + "Left").Replace("border-bottom", "border-right");
-                    outerHtml = outerHtml.Replace(leftAll, "");
+                    foreach (var side in new[] { "Bottom", "Right", "Left" })
+                    {
+                        var sideS = outerHtml.IndexOf("<div id=\"" + _lvbot + side + "\"");
+                        if (sideS != -1) outerHtml = outerHtml.Remove(sideS, outerHtml.IndexOf("</div>", sideS) - sideS + 6);
+                    }
                 }
                 rows.Add("OuterHtml", outerHtml);
                 rows.Add("TextContent", ieHtmlElement.outerText);
