@@ -258,9 +258,12 @@ namespace LpBrowser.IE
 
         private void ElementHighlight(IHTMLDocument3 geckoDocument, IHTMLElement lightElement,bool flag=false,bool isElement=false)
         {
-            // All four lines are hidden and reset first, so a failure later on never leaves a
-            // stale outline in place.
+            // All four lines are hidden and reset first, in the active document and in the
+            // document last outlined, which may be a frame's, so a failure later on never leaves
+            // a stale outline in place.
             ElementHighlight(ieWebBrowser.GetActiveDocument3());
+            if (ieHtmlElementTop != null)
+                ElementHighlight(ieHtmlElementTop.document as IHTMLDocument3);
             if (lightElement != null)
             {
                 if (!isElement)
