@@ -175,11 +175,11 @@ namespace LpBrowser.FireFox
                 {
                     if (string.IsNullOrEmpty(el.TagName))
                     {
-                        xpath = string.Format("//*[@id='{0}']", el.Id);
+                        xpath = string.Format("//*[@id={0}]", XpathLiteral(el.Id));
                     }
                     else
                     {
-                        xpath = string.Format("//{0}[@id='{1}']", el.TagName.ToLower(), el.Id);
+                        xpath = string.Format("//{0}[@id={1}]", el.TagName.ToLower(), XpathLiteral(el.Id));
                     }
 
                     if (!string.IsNullOrEmpty(xpath))
@@ -190,7 +190,7 @@ namespace LpBrowser.FireFox
             }
             if (el.Attributes["class"] != null)
             {
-                xpath = string.Format("//{0}[@class = '{1}']", el.TagName.ToLower(), el.Attributes["class"].NodeValue);
+                xpath = string.Format("//{0}[@class = {1}]", el.TagName.ToLower(), XpathLiteral(el.Attributes["class"].NodeValue));
                 // A class candidate is kept only when it selects this one element.
                 if (el.OwnerDocument.GetElements(xpath).Count() != 1)
                 {
@@ -207,7 +207,7 @@ namespace LpBrowser.FireFox
                 // not turned into locators.
                 if (attribute.NodeName == "href" && attribute.NodeValue == "" || attribute.NodeValue == "/")
                 { continue; }
-                xpath = string.Format("//{0}[@{1} = '{2}']", el.TagName.ToLower(), attribute.NodeName, attribute.NodeValue);
+                xpath = string.Format("//{0}[@{1} = {2}]", el.TagName.ToLower(), attribute.NodeName, XpathLiteral(attribute.NodeValue));
                 if (el.OwnerDocument.GetElements(xpath).Count() != 1)
                 {
                     continue;
@@ -232,6 +232,23 @@ namespace LpBrowser.FireFox
             // Distinct drops the class candidate when the attribute loop produced the same string
             // again.
             return string.Join("$^&", xpaths.Distinct().ToArray());
+        }
+
+        /// <summary>
+        /// Quotes value as an XPath string literal: in apostrophes, in quotation marks when it
+        /// holds an apostrophe, or joined by concat() when it holds both.
+        /// </summary>
+        private static string XpathLiteral(string value)
+        {
+            if (!value.Contains("'"))
+            {
+                return "'" + value + "'";
+            }
+            if (!value.Contains("\""))
+            {
+                return "\"" + value + "\"";
+            }
+            return "concat('" + value.Replace("'", "', \"'\", '") + "')";
         }
 
         /// <summary>

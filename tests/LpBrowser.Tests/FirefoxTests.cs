@@ -148,6 +148,7 @@ namespace LpBrowser.Tests
             Assert.Equal("//li[@title = 'last']", last.CalculateXpathOfElement());
             Assert.Equal(main + "/ul/li[4]", last.CalculateXpathOfElement((GeckoHtmlElement)last.Parent));
             Assert.Equal(13, Find(browser, "//ul").GetDescendants().Count());
+            Assert.Equal("//p[@title = \"Bob's page\"]", Find(Open("next.html"), "//p").CalculateXpathOfElement());
         }
 
         [Fact]
