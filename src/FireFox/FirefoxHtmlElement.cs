@@ -112,9 +112,10 @@ namespace LpBrowser.FireFox
         {
             get
             {
-                // The parent is wrapped even when the engine returns null, for example for hidden
-                // or fixed elements, so callers may receive a wrapper around null.
-                return new FirefoxHtmlElement((nsIDOMHTMLElement)_domHtmlElement.GetOffsetParentAttribute());
+                // The engine returns null for the body and for hidden or fixed elements, and so
+                // does this property then.
+                var offsetParent = _domHtmlElement.GetOffsetParentAttribute();
+                return offsetParent == null ? null : new FirefoxHtmlElement((nsIDOMHTMLElement)offsetParent);
             }
         }
 

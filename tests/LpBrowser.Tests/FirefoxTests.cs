@@ -131,6 +131,7 @@ namespace LpBrowser.Tests
             Assert.Equal(new[] { new Rectangle(10, 20, 400, 300) }, element.ClientRects);
             Assert.Equal(new[] { 10, 20, 400, 300 }, new[] { element.OffsetLeft, element.OffsetTop, element.OffsetWidth, element.OffsetHeight });
             Assert.Same(main, parent.DOMHtmlElement);
+            Assert.Null(((IHtmlElement)new FirefoxHtmlElement(browser.Document.Body.DOMHtmlElement)).OffsetParent);
         }
 
         [Fact]
