@@ -211,13 +211,16 @@ namespace LpBrowser.FireFox
             }
             nsIDOMEventTarget evtTarget = Xpcom.QueryInterface<nsIDOMEventTarget>(this._domHtmlElement);
             nsIDOMDocument doc = this._domHtmlElement.GetOwnerDocumentAttribute();
-            nsIDOMEvent evt = doc.CreateEvent(new nsAString(eventNameSpace));
-            // Every event is created as cancelable. Mouse and key events get only basic Event
-            // initialisation, so coordinates and key codes stay at their defaults.
-            evt.InitEvent(new nsAString(eventName), bubble, true);
-            // The event is dispatched synchronously, so handlers on the page have run by the time
-            // this method returns.
-            evtTarget.DispatchEvent(evt);
+            using (nsAString nameSpaceString = new nsAString(eventNameSpace), nameString = new nsAString(eventName))
+            {
+                nsIDOMEvent evt = doc.CreateEvent(nameSpaceString);
+                // Every event is created as cancelable. Mouse and key events get only basic Event
+                // initialisation, so coordinates and key codes stay at their defaults.
+                evt.InitEvent(nameString, bubble, true);
+                // The event is dispatched synchronously, so handlers on the page have run by the
+                // time this method returns.
+                evtTarget.DispatchEvent(evt);
+            }
         }
 
         
