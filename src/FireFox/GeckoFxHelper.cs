@@ -202,7 +202,8 @@ namespace LpBrowser.FireFox
             {
                 // A one-shot DomClick handler is attached so the click that follows this mouse-up
                 // is cancelled and the page does not act on the pick. It detaches itself after
-                // firing once.
+                // firing once, and one left from a mouse-up with no click is replaced, not added to.
+                _mWebBrowser.DomClick -= _mWebBrowser_DomClick;
                 _mWebBrowser.DomClick += _mWebBrowser_DomClick;
                 // Only when no button is still reported as held does the pick commit. Setting
                 // _isNavigating then freezes hovering until ElementHighlight(false) runs again.
