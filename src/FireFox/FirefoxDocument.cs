@@ -56,9 +56,8 @@ namespace LpBrowser.FireFox
 
         public string UserAgent
         {
-            // Reads a preference that must already exist; setting it through this property first
-            // makes sure it does.
-            get { return GeckoPreferences.User["general.useragent.override"].ToString(); }
+            // Reads the override preference, which is "" until it is set through this property.
+            get { return (GeckoPreferences.User["general.useragent.override"] ?? "").ToString(); }
             set
             {
                 string userA = value;

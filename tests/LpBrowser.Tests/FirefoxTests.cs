@@ -61,6 +61,7 @@ namespace LpBrowser.Tests
         {
             var document = new FirefoxDocument();
 
+            Assert.Equal("", document.UserAgent);
             document.UserAgent = "";
             document.AcceptLanguages = "zh-CN, zh";
             document.AcceptEncoding = "gzip";
