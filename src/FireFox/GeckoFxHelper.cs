@@ -749,7 +749,7 @@ namespace LpBrowser.FireFox
                         {
                             //忽略
                         }
-                        ElementHighlight(geckoDocument, current, true, true);
+                        ElementHighlight(current.OwnerDocument, current, true, true);
                     }
                     return lst.Count; //元素数量
                 }
@@ -776,7 +776,7 @@ namespace LpBrowser.FireFox
                     foreach (var geckoHtmlElement in lst)
                     {
                         geckoHtmlElement.ScrollIntoView(true);
-                        ElementHighlight(geckoDocument, geckoHtmlElement, true, true);
+                        ElementHighlight(geckoHtmlElement.OwnerDocument, geckoHtmlElement, true, true);
                     }
                     return lst.Count; //元素数量
                 }

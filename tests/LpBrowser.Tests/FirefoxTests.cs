@@ -250,6 +250,9 @@ namespace LpBrowser.Tests
             Assert.Equal("1,", helper.GetIframeIndex(link));
             Assert.Same(link.OwnerDocument, GeckoHelpers.GetIhtmlDocument2(browser.Document, "1,"));
             Assert.Equal(1, helper.ElementExists("1,", Pages.Rules("href", SeachType.Equal, "/p2"), "a", ref index, ref msg));
+            Assert.Equal(1, helper.ElementExists(new List<GeckoHtmlElement> { link }, ref index, ref msg));
+            Assert.Equal(4, link.OwnerDocument.GetElements("//body/div[starts-with(@id, 'lvbot')]").Count());
+            Assert.Empty(browser.Document.GetElements("//body/div[starts-with(@id, 'lvbot')]"));
         }
     }
 }
