@@ -642,7 +642,7 @@ namespace LpBrowser.IE
                         {
                             
                         }
-                        ElementHighlight(ieHtmlDocument, ieHtmlElement,true,true);
+                        ElementHighlight(ieHtmlElement.document as IHTMLDocument3, ieHtmlElement,true,true);
                     }
                     return lst.Count;
                 }
@@ -660,7 +660,7 @@ namespace LpBrowser.IE
                     foreach(var ele in lst)
                     {
                         ele.scrollIntoView(true);
-                        ElementHighlight(ieHtmlDocument, ele, true,true);
+                        ElementHighlight(ele.document as IHTMLDocument3, ele, true,true);
                     }
                    
                     return lst.Count;
