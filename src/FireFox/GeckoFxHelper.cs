@@ -402,7 +402,7 @@ namespace LpBrowser.FireFox
                     width = geckoHtmlElement.ScrollWidth;
                     height = geckoHtmlElement.ScrollHeight;
                 }
-                else if (type.Name == "GeckoHtmlBodyElement")
+                else if (type.Name == "GeckoBodyElement")
                 {
                     width = geckoHtmlElement.ScrollWidth;
                     height = geckoHtmlElement.ScrollHeight;

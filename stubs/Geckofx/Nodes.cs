@@ -36,6 +36,8 @@ namespace Gecko
                         return new GeckoFrameElement(node);
                     case "html":
                         return new GeckoHtmlHtmlElement(node);
+                    case "body":
+                        return new GeckoBodyElement(node);
                     default:
                         return new GeckoHtmlElement(node);
                 }
@@ -387,6 +389,13 @@ namespace Gecko.DOM
     public class GeckoHtmlHtmlElement : GeckoHtmlElement
     {
         internal GeckoHtmlHtmlElement(HtmlNode node) : base(node)
+        {
+        }
+    }
+
+    public class GeckoBodyElement : GeckoHtmlElement
+    {
+        internal GeckoBodyElement(HtmlNode node) : base(node)
         {
         }
     }
