@@ -166,7 +166,7 @@ namespace LpBrowser.FireFox
         {
             // The target node is cast to an HTML element, so non-HTML targets such as text or SVG
             // nodes become null and are ignored below.
-            _geckoHtmlElement = ((DomEventArgs)domMouseEventArgs).Target.CastToGeckoElement() as GeckoHtmlElement;
+            _geckoHtmlElement = domMouseEventArgs.Target.CastToGeckoElement() as GeckoHtmlElement;
             HtmlElementEvent(elementEventEnum, domMouseEventArgs.Button == GeckoMouseButton.None);
         }
         /// <summary>
@@ -194,9 +194,7 @@ namespace LpBrowser.FireFox
             if (elementEventEnum == HtmlElementEventEnum.Move)
             {
                 GetHtmlElement(_geckoHtmlElement);
-                GeckoDocument ownerDocument = null;
-                ownerDocument = _geckoHtmlElement.OwnerDocument;
-                ElementHighlight(ownerDocument, _geckoHtmlElement, false, true);
+                ElementHighlight(_geckoHtmlElement.OwnerDocument, _geckoHtmlElement, false, true);
             }
             else if (elementEventEnum == HtmlElementEventEnum.Click)
             {
@@ -276,10 +274,10 @@ namespace LpBrowser.FireFox
                 if (innerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"") != -1)
                 {
                     var index = innerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
-                    var index2 = innerHtml.IndexOf("</div>", index);
+                    var endIndex = innerHtml.IndexOf("</div>", index);
                     // The 6 added to the length covers the closing "</div>" tag, so the cut runs
                     // from the opening tag of the Top div through its end tag.
-                    var s = innerHtml.Substring(index, index2 - index + 6);
+                    var s = innerHtml.Substring(index, endIndex - index + 6);
                     innerHtml = innerHtml.Replace(s, "");
                     // The other three divs are cut the same way, each from its own opening tag,
                     // because their sizes and positions differ from the Top div's.
@@ -292,17 +290,14 @@ namespace LpBrowser.FireFox
 
                 dataRowCollection.Add("innerHtml", innerHtml);
 
-
-                dataRowCollection = elementTable.Rows;
                 var outerHtml = geckoHtmlElement.OuterHtml;
                 // Same removal as for the inner markup, applied to the outer markup, which also
                 // contains the overlay divs when the element is the body or one of its ancestors.
-                var indexOuterHtml1 = outerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"", StringComparison.Ordinal);
-                if (indexOuterHtml1 != -1)
+                if (outerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"", StringComparison.Ordinal) != -1)
                 {
                     var index = outerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
-                    var index2 = outerHtml.IndexOf("</div>", index);
-                    var s = outerHtml.Substring(index, index2 - index + 6);
+                    var endIndex = outerHtml.IndexOf("</div>", index);
+                    var s = outerHtml.Substring(index, endIndex - index + 6);
                     outerHtml = outerHtml.Replace(s, "");
                     foreach (var side in new[] { "Bottom", "Right", "Left" })
                     {
@@ -311,8 +306,6 @@ namespace LpBrowser.FireFox
                     }
                 }
                 dataRowCollection.Add("OuterHtml", outerHtml);
-
-                dataRowCollection = elementTable.Rows;
                 dataRowCollection.Add("TextContent", geckoHtmlElement.TextContent); //元素文本内容
                 dataRowCollection.Add("Xpath", geckoHtmlElement.CalculateXpathOfElement(null));
                 dataRowCollection.Add("IframeIndex", GetIframeIndex(geckoHtmlElement));
@@ -327,9 +320,9 @@ namespace LpBrowser.FireFox
         /// </summary>
         /// <param name="geckoDocument"></param>
         /// <param name="geckoHtmlElement"></param>
-        /// <param name="falg">移除元素时 方向切换 颜色变化false:蓝/ true:绿</param>
+        /// <param name="isFound">移除元素时 方向切换 颜色变化false:蓝/ true:绿</param>
         /// <param name="isElement">isElement:是不是选中的选中的元素 不是可以获取元素属性</param>
-        private void ElementHighlight(GeckoDocument geckoDocument, GeckoHtmlElement geckoHtmlElement, bool falg = false, bool isElement = false)
+        private void ElementHighlight(GeckoDocument geckoDocument, GeckoHtmlElement geckoHtmlElement, bool isFound = false, bool isElement = false)
         {
             // All frames in every document, iframes included, are hidden first, so at most one
             // frame shows after this call.
@@ -407,23 +400,22 @@ namespace LpBrowser.FireFox
                     width = geckoHtmlElement.ScrollWidth;
                     height = geckoHtmlElement.ScrollHeight;
                 }
-                var geckoHtmlElement2 = _geckoHtmlElementTop;
-                if (geckoHtmlElement2 != null)
+                if (_geckoHtmlElementTop != null)
                 {
-                    geckoHtmlElement2.Style.SetPropertyValue("left", (rectangle.Left + _mScrollLeft) + "px");
-                    geckoHtmlElement2.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - 1) + "px");
-                    geckoHtmlElement2.Style.SetPropertyValue("width", (width - 1) + "px");
-                    geckoHtmlElement2.Style.SetPropertyValue("height", "0.5px");
-                    geckoHtmlElement2.Style.SetPropertyValue("display", "block");
-                    var elementTop = geckoHtmlElement2.ClientRects[0].Top;
+                    _geckoHtmlElementTop.Style.SetPropertyValue("left", (rectangle.Left + _mScrollLeft) + "px");
+                    _geckoHtmlElementTop.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - 1) + "px");
+                    _geckoHtmlElementTop.Style.SetPropertyValue("width", (width - 1) + "px");
+                    _geckoHtmlElementTop.Style.SetPropertyValue("height", "0.5px");
+                    _geckoHtmlElementTop.Style.SetPropertyValue("display", "block");
+                    var measuredTop = _geckoHtmlElementTop.ClientRects[0].Top;
                     // After placing the edge, its real viewport top is read back. Any difference
                     // from the intended top is subtracted, which cancels offsets from a positioned
                     // ancestor or body margin. Example: target top 99 but measured 107, so top is
                     // moved up by 8.
-                    if (elementTop != rectangle.Top - 1)
+                    if (measuredTop != rectangle.Top - 1)
                     {
-                        var top = elementTop - (rectangle.Top - 1);
-                        geckoHtmlElement2.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - 1 - top) + "px");
+                        var topShift = measuredTop - (rectangle.Top - 1);
+                        _geckoHtmlElementTop.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - 1 - topShift) + "px");
                     }
 
 
@@ -434,11 +426,11 @@ namespace LpBrowser.FireFox
                     _geckoHtmlElementBottom.Style.SetPropertyValue("display", "block");
                     // Same read-back correction for the bottom edge, whose intended viewport top
                     // is the element top plus height minus 1.
-                    var offsetTop = _geckoHtmlElementBottom.ClientRects[0].Top;
-                    if (offsetTop != rectangle.Top + height - 1)
+                    var measuredBottom = _geckoHtmlElementBottom.ClientRects[0].Top;
+                    if (measuredBottom != rectangle.Top + height - 1)
                     {
-                        var bottom = offsetTop - (rectangle.Top + height - 1);
-                        _geckoHtmlElementBottom.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop + height - 1 - bottom) + "px");
+                        var bottomShift = measuredBottom - (rectangle.Top + height - 1);
+                        _geckoHtmlElementBottom.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop + height - 1 - bottomShift) + "px");
                     }
 
                     _geckoHtmlElementRight.Style.SetPropertyValue("left", (rectangle.Left + _mScrollLeft + width - 1) + "px");
@@ -448,43 +440,42 @@ namespace LpBrowser.FireFox
                     _geckoHtmlElementRight.Style.SetPropertyValue("display", "block");
                     // Same correction for the right edge, whose top should line up with the
                     // element top.
-                    var right = _geckoHtmlElementRight.ClientRects[0].Top;
-                    if (right != rectangle.Top)
+                    var measuredRight = _geckoHtmlElementRight.ClientRects[0].Top;
+                    if (measuredRight != rectangle.Top)
                     {
-                        var r = right - rectangle.Top;
-                        _geckoHtmlElementRight.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - r) + "px");
+                        var rightShift = measuredRight - rectangle.Top;
+                        _geckoHtmlElementRight.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - rightShift) + "px");
                     }
 
-                    var geckoHtmlElement1 = _geckoHtmlElementLeft;
-                    if (geckoHtmlElement1 != null)
+                    if (_geckoHtmlElementLeft != null)
                     {
-                        geckoHtmlElement1.Style.SetPropertyValue("left", (rectangle.Left + _mScrollLeft - 1) + "px");
-                        geckoHtmlElement1.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop) + "px");
-                        geckoHtmlElement1.Style.SetPropertyValue("width", "0.5px");
-                        geckoHtmlElement1.Style.SetPropertyValue("height", "" + height + "px");
-                        geckoHtmlElement1.Style.SetPropertyValue("display", "block");
+                        _geckoHtmlElementLeft.Style.SetPropertyValue("left", (rectangle.Left + _mScrollLeft - 1) + "px");
+                        _geckoHtmlElementLeft.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop) + "px");
+                        _geckoHtmlElementLeft.Style.SetPropertyValue("width", "0.5px");
+                        _geckoHtmlElementLeft.Style.SetPropertyValue("height", "" + height + "px");
+                        _geckoHtmlElementLeft.Style.SetPropertyValue("display", "block");
                         // Same correction for the left edge.
-                        var left = geckoHtmlElement1.ClientRects[0].Top;
-                        if (left != rectangle.Top)
+                        var measuredLeft = _geckoHtmlElementLeft.ClientRects[0].Top;
+                        if (measuredLeft != rectangle.Top)
                         {
-                            var l = left - rectangle.Top;
-                            geckoHtmlElement1.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - l) + "px");
+                            var leftShift = measuredLeft - rectangle.Top;
+                            _geckoHtmlElementLeft.Style.SetPropertyValue("top", (rectangle.Top + _mScrollTop - leftShift) + "px");
 
                         }
 
-                        if (!falg)
+                        if (!isFound)
                         {
-                            geckoHtmlElement2.Style.SetPropertyValue("border-bottom", " 1px solid #0000FF");
+                            _geckoHtmlElementTop.Style.SetPropertyValue("border-bottom", " 1px solid #0000FF");
                             _geckoHtmlElementBottom.Style.SetPropertyValue("border-top", " 1px solid #0000FF");
                             _geckoHtmlElementRight.Style.SetPropertyValue("border-left", " 1px solid #0000FF");
-                            geckoHtmlElement1.Style.SetPropertyValue("border-right", " 1px solid #0000FF");
+                            _geckoHtmlElementLeft.Style.SetPropertyValue("border-right", " 1px solid #0000FF");
                         }
                         else
                         {//设置蓝绿切换
-                            geckoHtmlElement2.Style.SetPropertyValue("border-bottom", " 2px solid #10a007");
+                            _geckoHtmlElementTop.Style.SetPropertyValue("border-bottom", " 2px solid #10a007");
                             _geckoHtmlElementBottom.Style.SetPropertyValue("border-top", " 2px solid #10a007");
                             _geckoHtmlElementRight.Style.SetPropertyValue("border-left", " 2px solid #10a007");
-                            geckoHtmlElement1.Style.SetPropertyValue("border-right", " 2px solid #10a007");
+                            _geckoHtmlElementLeft.Style.SetPropertyValue("border-right", " 2px solid #10a007");
                         }
                     }
 
@@ -630,7 +621,7 @@ namespace LpBrowser.FireFox
                 }
             }
             //得到当前iframe在父文档中的下标路径
-            var iframeIndex2 = "";
+            var indexPath = "";
 
             // Walks the frame documents of the parent window and compares each with the element's
             // document by size, markup and URL. The index of each match is prefixed to the result,
@@ -667,7 +658,7 @@ namespace LpBrowser.FireFox
                             mainHtmlElement.OuterHtml == geckoHtmlElement.OuterHtml &&
                             mWindow.Document.Location.Href == domDocument.Location.Href)
                         {
-                            iframeIndex2 = j + "," + iframeIndex2;
+                            indexPath = j + "," + indexPath;
                         }
                     }
                 }
@@ -675,7 +666,7 @@ namespace LpBrowser.FireFox
             catch
             {
             }
-            return iframeIndex2;
+            return indexPath;
         }
 
         /// <summary>
