@@ -98,36 +98,36 @@ namespace LpBrowser.IE
             ieHtmlElementLeft = ieHtmlDocument.getElementById(_lvbot + "Left");
 
 
-            IHTMLElementCollection heads = ieHtmlDocument.getElementsByTagName("body") as IHTMLElementCollection;
-            if (heads != null)
+            IHTMLElementCollection bodies = ieHtmlDocument.getElementsByTagName("body") as IHTMLElementCollection;
+            if (bodies != null)
             {
-                IHTMLElement head = null;
-                foreach (object o in heads)
+                IHTMLElement body = null;
+                foreach (object o in bodies)
                 {
-                    head = o as IHTMLElement;
+                    body = o as IHTMLElement;
                     break;
                 }
-                if (head != null)
+                if (body != null)
                 {
 
                     if (ieHtmlElementTop == null)
                     {
-                        head.insertAdjacentHTML("beforeEnd", _mDivTopString);
+                        body.insertAdjacentHTML("beforeEnd", _mDivTopString);
                     }
                     
                     if (ieHtmlElementBottom == null)
                     {
-                        head.insertAdjacentHTML("beforeEnd", _mDivBottomString);
+                        body.insertAdjacentHTML("beforeEnd", _mDivBottomString);
                     }
 
                     if (ieHtmlElementRight == null)
                     {
-                        head.insertAdjacentHTML("beforeEnd", _mDivRightString);
+                        body.insertAdjacentHTML("beforeEnd", _mDivRightString);
                     }
 
                     if (ieHtmlElementLeft == null)
                     {
-                        head.insertAdjacentHTML("beforeEnd", _mDivLeftString);
+                        body.insertAdjacentHTML("beforeEnd", _mDivLeftString);
                     }
                 }
             }
@@ -163,9 +163,7 @@ namespace LpBrowser.IE
                     if (elementEventEnum == HtmlElementEventEnum.MouseMove)
                     {
                         GetHtmlElement(_ieHTMLElement);
-                        IHTMLDocument3 geckoDocument = null;
-                        geckoDocument = _ieHTMLElement.document as IHTMLDocument3;
-                        ElementHighlight(geckoDocument, _ieHTMLElement, false, true);
+                        ElementHighlight(_ieHTMLElement.document as IHTMLDocument3, _ieHTMLElement, false, true);
 
                     }
                     else if (elementEventEnum == HtmlElementEventEnum.MouseUp)
@@ -217,24 +215,24 @@ namespace LpBrowser.IE
                     type = ieHtmlElement.tagName.ToLower();
                 }
                 rows.Add("Type", type );
-                var innnerHtml = ieHtmlElement.innerHTML == null ? "" : ieHtmlElement.innerHTML;
+                var innerHtml = ieHtmlElement.innerHTML == null ? "" : ieHtmlElement.innerHTML;
                 // The outline divs are appended to body, so the body's HTML contains them. They
                 // are stripped before reporting, each from its own opening tag to its end tag,
                 // because their sizes and positions differ.
-                if (innnerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"") != -1)
+                if (innerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"") != -1)
                 {
-                    var topS = innnerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
-                    var topE = innnerHtml.IndexOf("</div>", topS);
-                    var topAll = innnerHtml.Substring(topS, topE - topS + 6);
-                    innnerHtml = innnerHtml.Replace(topAll, "");
+                    var topS = innerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"");
+                    var topE = innerHtml.IndexOf("</div>", topS);
+                    var topAll = innerHtml.Substring(topS, topE - topS + 6);
+                    innerHtml = innerHtml.Replace(topAll, "");
 
                     foreach (var side in new[] { "Bottom", "Right", "Left" })
                     {
-                        var sideS = innnerHtml.IndexOf("<div id=\"" + _lvbot + side + "\"");
-                        if (sideS != -1) innnerHtml = innnerHtml.Remove(sideS, innnerHtml.IndexOf("</div>", sideS) - sideS + 6);
+                        var sideS = innerHtml.IndexOf("<div id=\"" + _lvbot + side + "\"");
+                        if (sideS != -1) innerHtml = innerHtml.Remove(sideS, innerHtml.IndexOf("</div>", sideS) - sideS + 6);
                     }
                 }
-                rows.Add("innerHtml", innnerHtml);
+                rows.Add("innerHtml", innerHtml);
                 var outerHtml = ieHtmlElement.outerHTML == null ? "" : ieHtmlElement.outerHTML;
                 if (outerHtml.IndexOf("<div id=\"" + _lvbot + "Top\"", StringComparison.Ordinal) != -1)
                 {
@@ -256,7 +254,7 @@ namespace LpBrowser.IE
             }
         }
 
-        private void ElementHighlight(IHTMLDocument3 geckoDocument, IHTMLElement lightElement,bool flag=false,bool isElement=false)
+        private void ElementHighlight(IHTMLDocument3 ieHtmlDocument, IHTMLElement lightElement,bool isFound=false,bool isElement=false)
         {
             // All four lines are hidden and reset first, in the active document and in the
             // document last outlined, which may be a frame's, so a failure later on never leaves
@@ -273,48 +271,47 @@ namespace LpBrowser.IE
                 // The lines are looked up again in this document, because the cached references
                 // may belong to an earlier page or frame. Any line that is missing is inserted and
                 // then looked up again.
-                ieHtmlElementTop = geckoDocument.getElementById(_lvbot + "Top");
-                ieHtmlElementBottom = geckoDocument.getElementById(_lvbot + "Bottom");
-                ieHtmlElementRight = geckoDocument.getElementById(_lvbot + "Right");
-                ieHtmlElementLeft = geckoDocument.getElementById(_lvbot + "Left");
+                ieHtmlElementTop = ieHtmlDocument.getElementById(_lvbot + "Top");
+                ieHtmlElementBottom = ieHtmlDocument.getElementById(_lvbot + "Bottom");
+                ieHtmlElementRight = ieHtmlDocument.getElementById(_lvbot + "Right");
+                ieHtmlElementLeft = ieHtmlDocument.getElementById(_lvbot + "Left");
 
-                IHTMLElement geckoBody = null;
-                IHTMLElementCollection heads = geckoDocument.getElementsByTagName("body") as IHTMLElementCollection;
-                if (heads != null)
-                    foreach (object o in heads)
+                IHTMLElement body = null;
+                IHTMLElementCollection bodies = ieHtmlDocument.getElementsByTagName("body") as IHTMLElementCollection;
+                if (bodies != null)
+                    foreach (object o in bodies)
                     {
-                        geckoBody = o as IHTMLElement;
+                        body = o as IHTMLElement;
                         break;
                     }
-                IHTMLElement2 geckoBody1 = null;
-                if (geckoBody != null)
+                if (body != null)
                 {
                     if (ieHtmlElementTop == null)
                     {
-                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivTopString);
-                        ieHtmlElementTop =geckoDocument.getElementById(_lvbot + "Top"); 
+                        body.insertAdjacentHTML("beforeEnd", _mDivTopString);
+                        ieHtmlElementTop =ieHtmlDocument.getElementById(_lvbot + "Top"); 
                     }
                     if (ieHtmlElementBottom == null)
                     {
-                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivBottomString);
-                        ieHtmlElementBottom = geckoDocument.getElementById(_lvbot + "Bottom"); 
+                        body.insertAdjacentHTML("beforeEnd", _mDivBottomString);
+                        ieHtmlElementBottom = ieHtmlDocument.getElementById(_lvbot + "Bottom"); 
                     }
                     if (ieHtmlElementRight == null)
                     {
-                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivRightString);
-                        ieHtmlElementRight = geckoDocument.getElementById(_lvbot + "Right"); 
+                        body.insertAdjacentHTML("beforeEnd", _mDivRightString);
+                        ieHtmlElementRight = ieHtmlDocument.getElementById(_lvbot + "Right"); 
                     }
                     if (ieHtmlElementLeft == null)
                     {
-                        geckoBody.insertAdjacentHTML("beforeEnd", _mDivLeftString);
-                        ieHtmlElementLeft = geckoDocument.getElementById(_lvbot + "Left"); 
+                        body.insertAdjacentHTML("beforeEnd", _mDivLeftString);
+                        ieHtmlElementLeft = ieHtmlDocument.getElementById(_lvbot + "Left"); 
                     }
 
-                    geckoBody1 = geckoBody as IHTMLElement2;
-                    _mScrollLeft = geckoBody1.scrollLeft;
-                    _mScrollTop = geckoBody1.scrollTop;
+                    var body2 = body as IHTMLElement2;
+                    _mScrollLeft = body2.scrollLeft;
+                    _mScrollTop = body2.scrollTop;
                 }
-                var htmlElement = geckoDocument.documentElement as IHTMLElement2;
+                var htmlElement = ieHtmlDocument.documentElement as IHTMLElement2;
 
                 // The larger of the body and documentElement scroll offsets is used, because only
                 // one of them is non-zero depending on the document mode. Point is in view
@@ -337,13 +334,13 @@ namespace LpBrowser.IE
                 // The body and div cases are matched by the runtime COM wrapper class name. They
                 // use the scroll size so the outline covers content that scrolls past the visible
                 // area.
-                var t = ((Object)lightElement).GetType();
-                if (t.Name== "HTMLBodyClass")
+                var type = lightElement.GetType();
+                if (type.Name== "HTMLBodyClass")
                 {
                     width = htmlElement2.scrollWidth;
                     height = htmlElement2.scrollHeight;
                 }
-                else if(t.Name== "HTMLDivClass")
+                else if(type.Name== "HTMLDivClass")
                 {
                     width = htmlElement2.scrollWidth;
                     height = htmlElement2.scrollHeight;
@@ -356,16 +353,16 @@ namespace LpBrowser.IE
                     ieHtmlElementTop.style.setAttribute("height", "0.5px", 0);
                     ieHtmlElementTop.style.setAttribute("display", "block", 0);
 
-                    var p = ieWebBrowser.ElementToPoint(ieHtmlElementTop);
+                    var topPoint = ieWebBrowser.ElementToPoint(ieHtmlElementTop);
 
                     // ElementToPoint on the line just placed is compared with where it should be.
                     // Any difference, for example from an offset parent, is subtracted from the
-                    // top value. If p.Y is 105 and the target is 99, p1 is 6, so top moves up by
-                    // 6.
-                    if (p.Y != point.Y - 1)
+                    // top value. If topPoint.Y is 105 and the target is 99, shift is 6, so top moves
+                    // up by 6.
+                    if (topPoint.Y != point.Y - 1)
                     {
-                        var p1 = p.Y - (point.Y - 1);
-                        ieHtmlElementTop.style.setAttribute("top", point.Y + _mScrollTop - 1 - p1 + "px", 0);
+                        var shift = topPoint.Y - (point.Y - 1);
+                        ieHtmlElementTop.style.setAttribute("top", point.Y + _mScrollTop - 1 - shift + "px", 0);
                     }
                     ieHtmlElementBottom.style.setAttribute("left", point.X + _mScrollLeft + "px", 0);
                     ieHtmlElementBottom.style.setAttribute("top", point.Y + _mScrollTop + height - 1 + "px", 0);
@@ -373,12 +370,12 @@ namespace LpBrowser.IE
                     ieHtmlElementBottom.style.setAttribute("height", "0.5px", 0);
                     ieHtmlElementBottom.style.setAttribute("display", "block", 0);
 
-                    var p2 = ieWebBrowser.ElementToPoint(ieHtmlElementBottom);
+                    var bottomPoint = ieWebBrowser.ElementToPoint(ieHtmlElementBottom);
 
-                    if (p2.Y != point.Y + height - 1)
+                    if (bottomPoint.Y != point.Y + height - 1)
                     {
-                        var p1 = p2.Y - (point.Y + height - 1);
-                        ieHtmlElementBottom.style.setAttribute("top", point.Y + _mScrollTop + height - 1 - p1 + "px", 0);
+                        var shift = bottomPoint.Y - (point.Y + height - 1);
+                        ieHtmlElementBottom.style.setAttribute("top", point.Y + _mScrollTop + height - 1 - shift + "px", 0);
 
                     }
                     ieHtmlElementRight.style.setAttribute("left", point.X + _mScrollLeft + width - 1 + "px", 0);
@@ -386,12 +383,12 @@ namespace LpBrowser.IE
                     ieHtmlElementRight.style.setAttribute("width", "0.5px", 0);
                     ieHtmlElementRight.style.setAttribute("height", height + "px", 0);
                     ieHtmlElementRight.style.setAttribute("display", "block", 0);
-                    var p3 = ieWebBrowser.ElementToPoint(ieHtmlElementRight);
+                    var rightPoint = ieWebBrowser.ElementToPoint(ieHtmlElementRight);
 
-                    if (p3.Y != point.Y)
+                    if (rightPoint.Y != point.Y)
                     {
-                        var p1 = p3.Y - point.Y;
-                        ieHtmlElementRight.style.setAttribute("top", point.Y + _mScrollTop  - p1 + "px", 0);
+                        var shift = rightPoint.Y - point.Y;
+                        ieHtmlElementRight.style.setAttribute("top", point.Y + _mScrollTop  - shift + "px", 0);
                     }
                     if (ieHtmlElementLeft != null)
                     {
@@ -401,16 +398,16 @@ namespace LpBrowser.IE
                         ieHtmlElementLeft.style.setAttribute("height", height + "px", 0);
                         ieHtmlElementLeft.style.setAttribute("display", "block", 0);
 
-                        var p4 = ieWebBrowser.ElementToPoint(ieHtmlElementLeft);
+                        var leftPoint = ieWebBrowser.ElementToPoint(ieHtmlElementLeft);
 
-                        if (p4.Y != point.Y)
+                        if (leftPoint.Y != point.Y)
                         {
-                            var p1 = p4.Y - point.Y;
-                            ieHtmlElementLeft.style.setAttribute("top", point.Y + _mScrollTop  - p1 + "px", 0);
+                            var shift = leftPoint.Y - point.Y;
+                            ieHtmlElementLeft.style.setAttribute("top", point.Y + _mScrollTop  - shift + "px", 0);
                         }
-                        // flag picks the style: a thin blue line for hover, or a thicker green
+                        // isFound picks the style: a thin blue line for hover, or a thicker green
                         // line when the element is shown as a search result.
-                        if(!flag)
+                        if(!isFound)
                         {
                             ieHtmlElementTop.style.setAttribute("border-bottom", " 1px solid #0000FF", 0);
                             ieHtmlElementBottom.style.setAttribute("border-top", " 1px solid #0000FF", 0);
@@ -431,46 +428,46 @@ namespace LpBrowser.IE
             }
         }
 
-        private void ElementHighlight(IHTMLDocument3 geckoDocument)
+        private void ElementHighlight(IHTMLDocument3 ieHtmlDocument)
         {
-            if (geckoDocument == null)
+            if (ieHtmlDocument == null)
                 return;
-            var ele = geckoDocument.getElementById(_lvbot + "Top");
-            if (ele != null)
+            var top = ieHtmlDocument.getElementById(_lvbot + "Top");
+            if (top != null)
             {
-                ele.style.setAttribute("display", "none", 0);
-                ele.style.setAttribute("left", "0px", 0);
-                ele.style.setAttribute("top", "0px", 0);
-                ele.style.setAttribute("width", "0px", 0);
-                ele.style.setAttribute("height", "0px", 0);
+                top.style.setAttribute("display", "none", 0);
+                top.style.setAttribute("left", "0px", 0);
+                top.style.setAttribute("top", "0px", 0);
+                top.style.setAttribute("width", "0px", 0);
+                top.style.setAttribute("height", "0px", 0);
             }
-            var ele1 = geckoDocument.getElementById(_lvbot + "Bottom");
-            if (ele1 != null)
+            var bottom = ieHtmlDocument.getElementById(_lvbot + "Bottom");
+            if (bottom != null)
             {
-                ele1.style.setAttribute("display", "none", 0);
-                ele1.style.setAttribute("left", "0px", 0);
-                ele1.style.setAttribute("top", "0px", 0);
-                ele1.style.setAttribute("width", "0px", 0);
-                ele1.style.setAttribute("height", "0px", 0);
+                bottom.style.setAttribute("display", "none", 0);
+                bottom.style.setAttribute("left", "0px", 0);
+                bottom.style.setAttribute("top", "0px", 0);
+                bottom.style.setAttribute("width", "0px", 0);
+                bottom.style.setAttribute("height", "0px", 0);
             }
-            var ele2 = geckoDocument.getElementById(_lvbot + "Right");
-            if (ele2 != null)
+            var right = ieHtmlDocument.getElementById(_lvbot + "Right");
+            if (right != null)
             {
-                ele2.style.setAttribute("display", "none", 0);
-                ele2.style.setAttribute("left", "0px", 0);
-                ele2.style.setAttribute("top", "0px", 0);
-                ele2.style.setAttribute("width", "0px", 0);
-                ele2.style.setAttribute("height", "0px", 0);
+                right.style.setAttribute("display", "none", 0);
+                right.style.setAttribute("left", "0px", 0);
+                right.style.setAttribute("top", "0px", 0);
+                right.style.setAttribute("width", "0px", 0);
+                right.style.setAttribute("height", "0px", 0);
             }
 
-            var ele3 = geckoDocument.getElementById(_lvbot + "Left");
-            if (ele3 != null)
+            var left = ieHtmlDocument.getElementById(_lvbot + "Left");
+            if (left != null)
             {
-                ele3.style.setAttribute("display", "none", 0);
-                ele3.style.setAttribute("left", "0px", 0);
-                ele3.style.setAttribute("top", "0px", 0);
-                ele3.style.setAttribute("width", "0px", 0);
-                ele3.style.setAttribute("height", "0px", 0);
+                left.style.setAttribute("display", "none", 0);
+                left.style.setAttribute("left", "0px", 0);
+                left.style.setAttribute("top", "0px", 0);
+                left.style.setAttribute("width", "0px", 0);
+                left.style.setAttribute("height", "0px", 0);
             }
         }
         /// <summary>
@@ -553,9 +550,6 @@ namespace LpBrowser.IE
             {
                 returnEls = GetElementList(cEXWB.GetActiveDocument3(), find.SearchElementList, find.TagName);
             }
-            else
-            {
-            }
             return returnEls;
         }
 
@@ -581,13 +575,12 @@ namespace LpBrowser.IE
         /// </summary>
         public List<IHTMLElement> GetElements(string xpath,string spareXpath)
         {
-            List<IHTMLElement> hs=new List<IHTMLElement>();
-            hs = this.GetElements(xpath);
-            if (hs == null || hs.Count == 0)
+            List<IHTMLElement> elements = this.GetElements(xpath);
+            if (elements == null || elements.Count == 0)
             {
-                hs = this.GetElements(spareXpath);
+                elements = this.GetElements(spareXpath);
             }
-            return hs;
+            return elements;
         }
 
         public static Bitmap GetElementImage(cEXWB cEXWB,IHTMLElement ele)
@@ -702,13 +695,13 @@ namespace LpBrowser.IE
         /// treated as empty. Any exception ends the search and returns whatever was collected so
         /// far.
         /// </summary>
-        public static List<IHTMLElement> GetElementList(IHTMLDocument3 geckoDocument, List<SearchElement> sclist,
+        public static List<IHTMLElement> GetElementList(IHTMLDocument3 ieHtmlDocument, List<SearchElement> sclist,
             string tagName)
         {
             List<IHTMLElement> retEles = new List<IHTMLElement>();
             try
             {
-                var b = true;
+                var checkClass = true;
                 if (sclist == null)
                 {
                     sclist = new List<SearchElement>();
@@ -718,13 +711,13 @@ namespace LpBrowser.IE
                 {
                     retry = false;
                     // The loop runs at most twice. The second pass starts only when the first
-                    // found nothing and a class rule was ignored, and b is false by then, so retry
+                    // found nothing and a class rule was ignored, and checkClass is false by then, so retry
                     // cannot be set again.
                     var orderResult =
-                    geckoDocument.getElementsByTagName(tagName) != null
-                    ? geckoDocument.getElementsByTagName(tagName) as IHTMLElementCollection
+                    ieHtmlDocument.getElementsByTagName(tagName) != null
+                    ? ieHtmlDocument.getElementsByTagName(tagName) as IHTMLElementCollection
                     : null;
-                    foreach (IHTMLElement nn in orderResult)
+                    foreach (IHTMLElement element in orderResult)
                     {
                         int i = 0;
                         for (int j = 0; j < sclist.Count; j++)
@@ -732,23 +725,23 @@ namespace LpBrowser.IE
                             SearchElement searchElement = sclist[j];
                             var at = searchElement.Attribute;
                             var stopMatch = false;
-                            // When b is false, a class rule counts as matched without being
+                            // When checkClass is false, a class rule counts as matched without being
                             // checked, so the second pass matches on the other rules alone.
-                            if (at.ToLower() == "class" && !b)
+                            if (at.ToLower() == "class" && !checkClass)
                             {
                                 i++;
                             }
                             else
                             {
                                 var va = searchElement.Value;
-                                var getAttribute = nn.getAttribute(at, 0);
+                                var attributeValue = element.getAttribute(at, 0);
                                 switch (searchElement.SeachType)
                                 {
                                     case SeachType.Equal:
                                         // In Equal mode a missing attribute matches only an empty
                                         // or null expected value. A present attribute is compared
                                         // by its ToString text, which is case-sensitive.
-                                        if (getAttribute == null)
+                                        if (attributeValue == null)
                                         {
                                             if (string.IsNullOrEmpty(va))
                                             {
@@ -757,7 +750,7 @@ namespace LpBrowser.IE
                                         }
                                         else
                                         {
-                                            if (getAttribute.ToString() == va)
+                                            if (attributeValue.ToString() == va)
                                             {
                                                 i++;
                                             }
@@ -767,7 +760,7 @@ namespace LpBrowser.IE
                                     // contains va. As in Equal mode, a null attribute counts only
                                     // when va is empty or null.
                                     case SeachType.Like:
-                                        if (getAttribute == null)
+                                        if (attributeValue == null)
                                         {
                                             if (string.IsNullOrEmpty(va))
                                             {
@@ -776,7 +769,7 @@ namespace LpBrowser.IE
                                         }
                                         else
                                         {
-                                            if (getAttribute.ToString().Contains(va))
+                                            if (attributeValue.ToString().Contains(va))
                                             {
                                                 i++;
                                             }
@@ -792,7 +785,7 @@ namespace LpBrowser.IE
                                             Regex r = new Regex(va,
                                                 RegexOptions.IgnoreCase | RegexOptions.Multiline |
                                                 RegexOptions.Singleline | RegexOptions.CultureInvariant);
-                                            var ma = r.Matches(getAttribute.ToString());
+                                            var ma = r.Matches(attributeValue.ToString());
                                             if (ma.Count > searchElement.Match)
                                             {
                                                 i++;
@@ -818,10 +811,10 @@ namespace LpBrowser.IE
                         // list, 0 == 0, so every element with the tag is returned.
                         if (i == sclist.Count)
                         {
-                             retEles.Add(nn);
+                             retEles.Add(element);
                         }
                     }
-                    if (retEles.Count == 0 && b)
+                    if (retEles.Count == 0 && checkClass)
                     {
                         for (int j = 0; j < sclist.Count; j++)
                         {
@@ -832,7 +825,7 @@ namespace LpBrowser.IE
                             // it would match every element with the tag.
                             if (at.ToLower() == "class" && sclist.Count > 1)
                             {
-                                b = false;
+                                checkClass = false;
                                 retry = true;
                                 break;
                             }
@@ -860,18 +853,18 @@ namespace LpBrowser.IE
                 // is an object, not the style text.
                 if (attributeName.ToLower() == "style")
                 {
-                    var at = element.getAttribute(attributeName, 0);
-                    if (at != null)
-                        value = at.ToString();
+                    var attributeValue = element.getAttribute(attributeName, 0);
+                    if (attributeValue != null)
+                        value = attributeValue.ToString();
                 }
                 else
                 {
                     // A property of the COM wrapper whose name matches without regard to case wins
                     // over the raw attribute. A property that throws on read is skipped.
-                    Type T = element.GetType();
-                    PropertyInfo[] m_sortable_properties = T.GetProperties();
-                    if (m_sortable_properties != null)
-                        foreach (PropertyInfo pro in m_sortable_properties)
+                    Type type = element.GetType();
+                    PropertyInfo[] properties = type.GetProperties();
+                    if (properties != null)
+                        foreach (PropertyInfo pro in properties)
                         {
 
                             try
@@ -891,9 +884,9 @@ namespace LpBrowser.IE
 
                             }
                         }
-                    var at1 = element.getAttribute(attributeName, 0);
-                    if (at1 != null)
-                        value = at1.ToString();
+                    var attributeValue = element.getAttribute(attributeName, 0);
+                    if (attributeValue != null)
+                        value = attributeValue.ToString();
                 }
             }
             return value;
@@ -904,10 +897,10 @@ namespace LpBrowser.IE
         /// </summary>
         public static void SetValueByAttributeName(IHTMLElement element, string attributeName, string value)
         {
-            Type T = element.GetType();
-            PropertyInfo[] m_sortable_properties = T.GetProperties();
-            if (m_sortable_properties != null)
-                foreach (PropertyInfo pro in m_sortable_properties)
+            Type type = element.GetType();
+            PropertyInfo[] properties = type.GetProperties();
+            if (properties != null)
+                foreach (PropertyInfo pro in properties)
                 {
                     try
                     {
@@ -916,7 +909,7 @@ namespace LpBrowser.IE
                               : pro.GetValue(element, null).ToString();
                         if (pro.Name.ToLower() == attributeName.ToLower())
                         {
-                            T.GetProperty(pro.Name).SetValue(element, value, null);
+                            type.GetProperty(pro.Name).SetValue(element, value, null);
                             return;
                         }
 
