@@ -168,10 +168,10 @@ namespace LpBrowser.FireFox
             }
             if (!string.IsNullOrWhiteSpace(el.Id))
             {
-                var el2 = el.OwnerDocument.GetElementById(el.Id);
+                var elementById = el.OwnerDocument.GetElementById(el.Id);
                 // The id locator is used only when the document resolves that id back to this
                 // element, so duplicate ids on a page are not relied on.
-                if (el.Equals(el2))
+                if (el.Equals(elementById))
                 {
                     if (string.IsNullOrEmpty(el.TagName))
                     {

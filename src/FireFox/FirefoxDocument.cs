@@ -60,11 +60,11 @@ namespace LpBrowser.FireFox
             get { return (GeckoPreferences.User["general.useragent.override"] ?? "").ToString(); }
             set
             {
-                string userA = value;
-                if (userA.IsNullOrEmpty())
-                    userA = "Mozilla/5.0 (Windows NT 6.1; rv:29.0) Gecko/20100101 Firefox/29.0";
+                string userAgent = value;
+                if (userAgent.IsNullOrEmpty())
+                    userAgent = "Mozilla/5.0 (Windows NT 6.1; rv:29.0) Gecko/20100101 Firefox/29.0";
 
-                GeckoPreferences.User["general.useragent.override"] = userA;
+                GeckoPreferences.User["general.useragent.override"] = userAgent;
             }
 
         }
@@ -175,11 +175,11 @@ namespace LpBrowser.FireFox
         /// <param name="value"></param>
         public void SetElementValue(string xpath, string attribute, string value)
         {
-            var HtmlElements = GeckoHelpers.GetElementList(geckoWebBrowser, xpath);
+            var htmlElements = GeckoHelpers.GetElementList(geckoWebBrowser, xpath);
 
-            if (HtmlElements != null)
+            if (htmlElements != null)
             {
-                foreach (var element in HtmlElements)
+                foreach (var element in htmlElements)
                 {
                     GeckoHelpers.SetValueByAttributeName(element, attribute, value);
                 }
@@ -188,15 +188,15 @@ namespace LpBrowser.FireFox
 
         public void SetElementValue(string xpath, string attribute, string value, int index)
         {
-            var HtmlElements = GeckoHelpers.GetElementList(geckoWebBrowser, xpath);
+            var htmlElements = GeckoHelpers.GetElementList(geckoWebBrowser, xpath);
 
-            if (HtmlElements != null)
+            if (htmlElements != null)
             {
                 // An index outside the matched list leaves the page unchanged without raising an
                 // error.
-                if (HtmlElements.Count > index && HtmlElements[index] != null)
+                if (htmlElements.Count > index && htmlElements[index] != null)
                 {
-                    GeckoHelpers.SetValueByAttributeName(HtmlElements[index], attribute, value);
+                    GeckoHelpers.SetValueByAttributeName(htmlElements[index], attribute, value);
                 }
             }
         }
@@ -211,11 +211,11 @@ namespace LpBrowser.FireFox
         {
             List<string> dataList = new List<string>();
 
-            var HtmlElements = GeckoHelpers.GetElementList(geckoWebBrowser, xpath);
+            var htmlElements = GeckoHelpers.GetElementList(geckoWebBrowser, xpath);
 
-            if (HtmlElements != null)
+            if (htmlElements != null)
             {
-                foreach (var element in HtmlElements)
+                foreach (var element in htmlElements)
                 {
                     // Missing values become "", so the result has one entry per matched element
                     // and its positions line up with the XPath matches.
