@@ -270,7 +270,7 @@ namespace LpBrowser.IE.Xpath
 		{
 		}
 
-		private bool VerifyAndSetNode(NodeCursor node, string navigator)
+		private bool VerifyAndSetNode(NodeCursor node, string method)
 		{
 			bool result = (node != null);
 			if (result)

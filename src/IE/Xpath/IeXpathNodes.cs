@@ -536,7 +536,7 @@ namespace LpBrowser.IE.Xpath
 
 		public override void SetValue(string value)
 		{
-			this.GetCurrentAttribute().nodeValue = (object)value;
+			this.GetCurrentAttribute().nodeValue = value;
 		}
 
 		#endregion
